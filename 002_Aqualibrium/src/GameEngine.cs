@@ -864,16 +864,16 @@ namespace Aqualibrium
 		/// </summary>
 		public void SinkPlunger(int x, int y)
 		{
-			if (map[x, y] != (int)TileManager.MapItem.Plunger)
+			if (map[x, y] != (int)TileManager.MapItem.PlungerTop)
 			{
 				throw new Exception("This is not a plunger! " + map[x, y]);
 			}
 
 			int i = y;
-			while (map[x, i] == (int)TileManager.MapItem.PlungerPole || map[x, i] == (int)TileManager.MapItem.Plunger)
+			while (map[x, i] == (int)TileManager.MapItem.PlungerBase || map[x, i] == (int)TileManager.MapItem.PlungerTop)
 			{
 				bool initiateHomingProtocol = i == y;
-				bool shouldEndOnHit = map[x, i + 1] != (int)TileManager.MapItem.PlungerPole;
+				bool shouldEndOnHit = map[x, i + 1] != (int)TileManager.MapItem.PlungerBase;
 				motionSquares.Add(new MotionSquare(game, x * GameAreaOffsetY, i * GameAreaOffsetY, x * GameAreaOffsetY, i * GameAreaOffsetY, x * GameAreaOffsetY, (i + 1) * GameAreaOffsetY, false, shouldEndOnHit, false, initiateHomingProtocol, (TileManager.MapItem)map[x, i]));
 				i++;
 			}
@@ -881,9 +881,9 @@ namespace Aqualibrium
 			// The top square is cleared and the next pole square, if any, becomes the new plunger
 			// top, so repeated sinks shorten the column one square at a time.
 			map[x, y] = 0;
-			if (map[x, y + 1] == (int)TileManager.MapItem.PlungerPole)
+			if (map[x, y + 1] == (int)TileManager.MapItem.PlungerBase)
 			{
-				map[x, y + 1] = (int)TileManager.MapItem.Plunger;
+				map[x, y + 1] = (int)TileManager.MapItem.PlungerTop;
 			}
 		}
 
@@ -915,7 +915,7 @@ namespace Aqualibrium
 			if (x >= 0 && x < map.GetLength(0) && y >= 0 && y < map.GetLength(1))
 			{
 				int tile = map[x, y];
-				if ((tile & (int)TileManager.MapItem.WallBit) != 0)
+				if ((tile & (int)TileManager.MapItem.Wall) != 0)
 				{
 					return true;
 				}
@@ -1144,7 +1144,7 @@ namespace Aqualibrium
 				{
 					// Every cell starts as wall in the alien active map and empty in the passive
 					// map.
-					alienActiveMap[i, j] = (byte)TileManager.MapItem.WallBit;
+					alienActiveMap[i, j] = (byte)TileManager.MapItem.Wall;
 					alienPassiveMap[i, j] = 0;
 				}
 			}
@@ -1438,27 +1438,27 @@ namespace Aqualibrium
 					// Process active tiles (doors shouldn't count)
 					switch (tile2)
 					{
-						case (int)TileManager.MapItem.TapLeft:
+						case (int)TileManager.MapItem.GenericTapLeft:
 							tap = new Tap(game, tapType, i - 1, j);
 							break;
 
-						case (int)TileManager.MapItem.TapRight:
+						case (int)TileManager.MapItem.GenericTapRight:
 							tap = new Tap(game, tapType, i + 1, j);
 							break;
 
-						case (int)TileManager.MapItem.TapUp:
+						case (int)TileManager.MapItem.GenericTapUp:
 							tap = new Tap(game, tapType, i, j - 1);
 							break;
 
-						case (int)TileManager.MapItem.TapDown:
+						case (int)TileManager.MapItem.GenericTapDown:
 							tap = new Tap(game, tapType, i, j + 1);
 							break;
 
-						case (int)TileManager.MapItem.TapGreenDown:
+						case (int)TileManager.MapItem.BlueTapDown:
 							tap = new Tap(game, DropletType.Blue, i, j + 1);
 							break;
 
-						case (int)TileManager.MapItem.TapGreenUp:
+						case (int)TileManager.MapItem.YellowTapDown:
 							tap = new Tap(game, DropletType.Yellow, i, j + 1);
 							break;
 
@@ -1506,10 +1506,10 @@ namespace Aqualibrium
 							alienLauncher = new AlienLauncher(game, i, j, Direction.Left, Alien.Type.HomingAlien);
 							break;
 
-						case (int)TileManager.MapItem.Plunger:
+						case (int)TileManager.MapItem.PlungerTop:
 							// Which start game object is this part of?
 							int scale = 1;
-							while (map[i, j + scale] == (int)TileManager.MapItem.PlungerPole) scale++;
+							while (map[i, j + scale] == (int)TileManager.MapItem.PlungerBase) scale++;
 							plunger = new Plunger(game, i, j, scale);
 							break;
 					}
@@ -1561,12 +1561,12 @@ namespace Aqualibrium
 			// The prompt glyphs swap depending on which face button confirms on this console.
 			switch (game.buttonMeaning)
 			{
-				case Sce.PlayStation.Core.Environment.GamePadButtonMeaning.Circle:
+				case Sce.PlayStation.Core.Environment.GamePadButtonMeaning.CircleIsEnter:
 					actionText = "]";
 					backText = "[";
 					break;
 
-				case Sce.PlayStation.Core.Environment.GamePadButtonMeaning.Cross:
+				case Sce.PlayStation.Core.Environment.GamePadButtonMeaning.CrossIsEnter:
 				default:
 					actionText = "[";
 					backText = "]";
@@ -2572,7 +2572,7 @@ namespace Aqualibrium
 						break;
 
 					case 2:
-						game.gameState.SetState(GameState.State.MenuScreen);
+						game.gameState.SetState(GameState.MainMenu);
 						break;
 				}
 			}
@@ -2687,7 +2687,7 @@ namespace Aqualibrium
 							gameComplete = false;
 							game.menuScreen.SetMenuState(MenuScreen.MenuState.Credits);
 						}
-						game.gameState.SetState(GameState.State.MenuScreen);
+						game.gameState.SetState(GameState.MainMenu);
 					}
 					else
 					{
@@ -2718,7 +2718,7 @@ namespace Aqualibrium
 
 				if (game.inputManager.IsKeyPressed(Microsoft.Xna.Framework.Input.Keys.Escape) || game.inputManager.IsBackButtonPressed())
 				{
-					game.gameState.SetState(GameState.State.MenuScreen);
+					game.gameState.SetState(GameState.MainMenu);
 				}
 
 				if (!GameMain.IsTrialMode)
@@ -2753,7 +2753,7 @@ namespace Aqualibrium
 			{
 				if (game.inputManager.IsKeyPressed(Microsoft.Xna.Framework.Input.Keys.Enter) || game.inputManager.IsEnterButtonPressed() || game.inputManager.IsButtonPressed(Microsoft.Xna.Framework.Input.Buttons.Start))
 				{
-					game.gameState.SetState(GameState.State.MenuScreen);
+					game.gameState.SetState(GameState.MainMenu);
 				}
 			}
 		}

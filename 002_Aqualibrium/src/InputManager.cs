@@ -86,7 +86,7 @@ namespace Aqualibrium
 			// With the Western setting, confirm is B and cancel is A; otherwise they swap. Keep
 			// this method and IsBackButtonPressed mirrored so the two never map to the same
 			// button.
-			if (game.buttonMeaning == GamePadButtonMeaning.Western)
+			if (game.buttonMeaning == GamePadButtonMeaning.CrossIsEnter)
 				return IsButtonPressed (Buttons.B);
 			else
 				return IsButtonPressed (Buttons.A);
@@ -95,7 +95,7 @@ namespace Aqualibrium
 		//Check input specifically for a cancel input
 		public bool IsBackButtonPressed ()
 		{
-			if (game.buttonMeaning == GamePadButtonMeaning.Western)
+			if (game.buttonMeaning == GamePadButtonMeaning.CrossIsEnter)
 				return IsButtonPressed (Buttons.A);
 			else
 				return IsButtonPressed (Buttons.B);

@@ -107,12 +107,12 @@ namespace Aqualibrium
 			get { return data.blocks; }
 		}
 		
-		public Gun[] Guns
+		public AqualibriumLevelData.Gun[] Guns
 		{
 			get { return data.guns; }
 		}
 		
-		public Door[] Doors
+		public AqualibriumLevelData.Door[] Doors
 		{
 			get { return data.doors; }
 		}

@@ -117,6 +117,8 @@ namespace Aqualibrium
 			GameMain.Difficulty difficulty;
 			if (result.Filename.Contains("Easy"))
 				difficulty =  GameMain.Difficulty.Easy;
+			else if (result.Filename.Contains("Normal"))
+				difficulty = GameMain.Difficulty.Normal;
 			else
 				difficulty = GameMain.Difficulty.Hard;
 			

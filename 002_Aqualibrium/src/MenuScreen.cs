@@ -1297,7 +1297,7 @@ namespace Aqualibrium
                             break;
 						case MenuPosition.Quit:
 							game.highscoreManager.SavePendingHighscoreTables();
-							game.gameState.SetState(GameState.State.ShuttingDown);
+							game.gameState.SetState(GameState.Exit);
 							break;
 					}
 				}
@@ -1327,7 +1327,7 @@ namespace Aqualibrium
                     game.gameEngine.Level = 0;
                     game.gameEngine.Score = 0;
 
-                    game.gameState.SetState(GameState.State.PlayGame);
+                    game.gameState.SetState(GameState.GameEngine);
                 }
                 else
                 {
@@ -1433,7 +1433,7 @@ namespace Aqualibrium
 				game.gameEngine.StartLevel = levelPosition;
 				game.gameEngine.Level = levelPosition;
                 game.gameEngine.Score = 0;
-				game.gameState.SetState(GameState.State.PlayGame);
+				game.gameState.SetState(GameState.GameEngine);
 			}
 		}
 

@@ -53,7 +53,7 @@ namespace Aqualibrium
                 game.gameEngine.DestroyTile(x, y);
                 game.gameEngine.Score += 3;
 
-                explosion = new Explosion(game, Explosion.Type.Circle, 6, x * 24, y * 24, new Color(187, 119, 119));
+                explosion = new Explosion(game, Explosion.Type.Spray, 6, x * 24, y * 24, new Color[] { new Color(187, 119, 119) });
             }
 
             // This runs in the same update that triggered the explosion, so the explosion gets its
