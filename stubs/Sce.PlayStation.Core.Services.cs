@@ -1,11 +1,11 @@
 // Stands in for the handheld SDK's Sce.PlayStation.Core.Services in-app purchase store. The store
 // is not reached: it sells one product, "P00001", and nothing is ever paid, so its ticket stays
-// invalid. Each request runs on a background task (State Running) and then finishes. Only a
-// caller of InAppPurchaseDialog.SetTicketValid (a test) can change the ticket.
+// invalid. Each request runs until State has been read once (that read says Running), and the
+// store answers it before the next read (Finished). Only a caller of
+// InAppPurchaseDialog.SetTicketValid (a test) can change the ticket.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using Sce.PlayStation.Core.Environment;
 
 namespace Sce.PlayStation.Core.Services
@@ -41,9 +41,10 @@ namespace Sce.PlayStation.Core.Services
         // The store's side: product label -> ticket valid.
         private static readonly Dictionary<string, bool> tickets = new Dictionary<string, bool>() { { "P00001", false } };
 
-        private volatile CommonDialogState state = CommonDialogState.None;
-        private volatile bool productInfoComplete;
-        private volatile bool ticketInfoComplete;
+        private CommonDialogState state = CommonDialogState.None;
+        private Action request;
+        private bool productInfoComplete;
+        private bool ticketInfoComplete;
         private InAppPurchaseProductList productList = new InAppPurchaseProductList();
 
         // For tests only: the store records (or withdraws) a paid ticket for the product.
@@ -65,7 +66,17 @@ namespace Sce.PlayStation.Core.Services
 
         public CommonDialogState State
         {
-            get { return state; }
+            get
+            {
+                CommonDialogState seen = state;
+                if (request != null)
+                {
+                    request();
+                    request = null;
+                    state = CommonDialogState.Finished;
+                }
+                return seen;
+            }
         }
 
         public bool IsProductInfoComplete
@@ -86,11 +97,7 @@ namespace Sce.PlayStation.Core.Services
         private void Run(Action request)
         {
             state = CommonDialogState.Running;
-            Task.Run(() =>
-            {
-                request();
-                state = CommonDialogState.Finished;
-            });
+            this.request = request;
         }
 
         // null asks for every product the store sells.
