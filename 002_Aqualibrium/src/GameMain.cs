@@ -109,6 +109,7 @@ namespace Aqualibrium
             storageManager = new StorageManager(this);
             awardmentManager = new AwardmentManager(this);
             purchaseManager = new PurchaseManager(this);
+            networkManager = new NetworkManager(this);
             playerManager = new PlayerManager(this);
             highscoreManager = new HighscoreManager(this);
 
@@ -340,6 +341,7 @@ namespace Aqualibrium
             audioManager.Update();
             storageManager.Update();
             purchaseManager.Update();
+            networkManager.Update();
             awardmentManager.Update(gameTime);
             // Runs after the managers have updated, so the current screen sees this frame's input
             // and storage state.

@@ -148,6 +148,108 @@ namespace Aqualibrium
         
         public void Update()
         {
+            if (networkState != oldNetworkState)
+            {
+                Console.WriteLine("NetworkManager: " + networkState);
+                oldNetworkState = networkState;
+            }
+
+            switch (networkState)
+            {
+                case NetworkState.None:
+                    networkState = NetworkState.WaitingForOnlinePlayer;
+                    break;
+
+                case NetworkState.WaitingForOnlinePlayer:
+                    if (GetLocalGamersList().Count > 0)
+                        networkState = NetworkState.FindSession;
+                    break;
+
+                case NetworkState.FindSession:
+                    result = NetworkSession.BeginFind(sessionType, GetLocalGamersList().Count, null, null, null);
+                    networkState = NetworkState.WaitingForFindSession;
+                    break;
+
+                case NetworkState.WaitingForFindSession:
+                    if (result.IsCompleted)
+                    {
+                        AvailableNetworkSessionCollection sessions = NetworkSession.EndFind(result);
+                        if (sessions.Count > 0)
+                        {
+                            result = NetworkSession.BeginJoin(sessions[0], null, null);
+                            networkState = NetworkState.WaitingForJoinSession;
+                        }
+                        else
+                        {
+                            networkState = NetworkState.CreateSession;
+                        }
+                    }
+                    break;
+
+                case NetworkState.WaitingForJoinSession:
+                    if (result.IsCompleted)
+                    {
+                        session = NetworkSession.EndJoin(result);
+                        networkState = NetworkState.SessionAvailable;
+                    }
+                    break;
+
+                case NetworkState.CreateSession:
+                    result = NetworkSession.BeginCreate(sessionType, GetLocalGamersList().Count, MaxNumPlayers, null, null);
+                    networkState = NetworkState.WaitingForCreateSession;
+                    break;
+
+                case NetworkState.WaitingForCreateSession:
+                    if (result.IsCompleted)
+                    {
+                        session = NetworkSession.EndCreate(result);
+                        networkState = NetworkState.SessionAvailable;
+                    }
+                    break;
+
+                case NetworkState.SessionAvailable:
+                    result = null;
+                    session.GamerJoined += session_GamerJoined;
+                    session.SessionEnded += session_SessionEnded;
+                    networkState = NetworkState.InSession;
+                    break;
+
+                case NetworkState.InSession:
+                    for (int i = 0; i < PacketsPerFrame && packets.Count > 0; i++)
+                    {
+                        SendNetworkPacket(packets[0]);
+                        packets.RemoveAt(0);
+                    }
+
+                    foreach (LocalNetworkGamer localGamer in session.LocalGamers)
+                    {
+                        while (localGamer.IsDataAvailable)
+                        {
+                            NetworkGamer sender;
+                            localGamer.ReceiveData(packetReader, out sender);
+                            switch ((NetworkPacketType)packetReader.ReadInt32())
+                            {
+                                case NetworkPacketType.Checksum:
+                                    ReceivePacket((NetworkPacketChecksum)packetChecksumSerializer.Deserialize(packetReader), sender);
+                                    break;
+                                case NetworkPacketType.Request:
+                                    ReceivePacket((NetworkPacketRequest)packetRequestSerializer.Deserialize(packetReader), sender);
+                                    break;
+                                case NetworkPacketType.Record:
+                                    ReceivePacket((NetworkPacketRecord)packetRecordSerializer.Deserialize(packetReader), sender);
+                                    break;
+                            }
+                        }
+                    }
+
+                    session.Update();
+                    break;
+
+                case NetworkState.Reset:
+                    if (--ticksToReset <= 0)
+                        networkState = NetworkState.None;
+                    break;
+            }
         }
 
         /// <summary>
