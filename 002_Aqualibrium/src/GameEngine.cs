@@ -3051,7 +3051,7 @@ namespace Aqualibrium
 				// Each band is copied from mainArea starting plotY rows further down, because
 				// plotY is zero or negative while scrolling. With divisionHeight 272, band 1 goes
 				// to texture rows 272–543 and reads from map row 272 - plotY.
-				mainTex.SetData<Color>(0, mainTexRectangles[i], mainArea.Colors, ((-plotY) + mainTexRectangles[i].Y) * mainArea.Width, divisionHeight);
+				mainTex.SetData<Color>(0, mainTexRectangles[i], mainArea.Colors, ((-plotY) + mainTexRectangles[i].Y) * mainArea.Width, mainArea.Width * divisionHeight);
 			}
 
 			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullCounterClockwise);
