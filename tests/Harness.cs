@@ -28,9 +28,9 @@ namespace Aqualibrium.Tests
 
         public static GameMain Start()
         {
-            Keys().Clear();
             GameMain game = new GameMain();
             game.RunOneFrame();
+            Keys().Clear();
             return game;
         }
 
@@ -40,6 +40,25 @@ namespace Aqualibrium.Tests
             GameMain game = Start();
             RunUntil(game, () => MenuState(game) == MenuScreen.MenuState.PreLoad);
             return game;
+        }
+
+        /// <summary>Presses Enter on the press-start screen and waits for the main menu to fade in.</summary>
+        public static GameMain StartToMenu()
+        {
+            GameMain game = StartToPressStart();
+            Tap(game, Microsoft.Xna.Framework.Input.Keys.Enter);
+            RunUntil(game, () => MenuState(game) == MenuScreen.MenuState.MenuScreen && Settled(game));
+            return game;
+        }
+
+        public static bool Settled(GameMain game)
+        {
+            return Get<object>(game.menuScreen, "stateTransition").ToString() == "None";
+        }
+
+        public static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
         }
 
         public static void RunUntil(GameMain game, Func<bool> done, int maxFrames = 2000)

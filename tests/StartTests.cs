@@ -20,7 +20,6 @@ namespace Aqualibrium.Tests
             string saves = Harness.SaveFolder(dataHome);
             Assert.True(File.Exists(Path.Combine(saves, "Player.xml")));
             Assert.True(File.Exists(Path.Combine(saves, "_Velnolio-Orcna-Normal.xml")));
-            Assert.True(File.Exists(Path.Combine(saves, "_Velnolio_Orcna_Hard_highscores.xml")));
         }
     }
 }

@@ -1256,7 +1256,7 @@ namespace Aqualibrium
                 if (menuPosition == MenuPosition.BuyFullGame &&
                     !GameMain.IsTrialMode)
 				{
-					menuPosition = MenuPosition.PlayGame;
+					UpdateBuyFullGame(gameTime);
 				}
 
 				CheckUp();
