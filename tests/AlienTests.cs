@@ -1,32 +1,25 @@
 using System;
-using System.IO;
-using Aqualibrium;
 using AqualibriumLevelData;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace Aqualibrium.Tests
 {
     /// <summary>
     /// Plays a small level built here, put in place of the first Orcna level in memory: rock
-    /// everywhere, a corridor on row 30 and the player's start tile open. Aliens are added to
+    /// everywhere but a corridor on row 30 and one on the player's row, 41. Aliens are added to
     /// the engine directly.
     /// </summary>
     public class AlienTests : IDisposable
     {
-        const int Row = 30;
         GameMain game;
 
         public AlienTests()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "alientests-" + Guid.NewGuid()));
-            game = new GameMain();
+            Harness.NewDataHome();
+            game = Harness.StartToPressStart();
             game.IsFixedTimeStep = false;
-            game.RunOneFrame();
-            // Wait for the menu's loader to finish with the level sets and the player's data
-            for (int i = 0; i < 600 && !(game.LevelSets.Count > 0 && game.playerManager.Data != null && !game.storageManager.IsBusy); i++)
-                game.RunOneFrame();
-            Steps(10);
         }
 
         public void Dispose()
@@ -34,17 +27,11 @@ namespace Aqualibrium.Tests
             game.Dispose();
         }
 
-        void Steps(int n)
-        {
-            for (int i = 0; i < n; i++)
-                game.RunOneFrame();
-        }
-
         /// <summary>
-        /// corridor: one character per tile from x = 10 on row 30: '#' rock, '.' open, 'p' player
-        /// mesh, 'a' alien mesh.
+        /// One character per tile from x = 10: '#' rock, '.' open, 'p' player mesh, 'a' alien
+        /// mesh. The player starts at x = 16 on row 41.
         /// </summary>
-        void StartLevel(string corridor, GameMain.Difficulty difficulty)
+        void StartLevel(string row30, string row41)
         {
             LevelData data = new LevelData();
             data.width = 43;
@@ -53,17 +40,8 @@ namespace Aqualibrium.Tests
             data.scrnInfoData = new byte[43 * 44];
             for (int y = 0; y < 44; y++)
                 data.wallRows[y] = (1UL << 43) - 1;
-            data.wallRows[41] &= ~(1UL << 16);
-            for (int i = 0; i < corridor.Length; i++)
-            {
-                int x = 10 + i;
-                if (corridor[i] != '#')
-                    data.wallRows[Row] &= ~(1UL << x);
-                if (corridor[i] == 'p')
-                    data.scrnInfoData[Row * 43 + x] = (byte)TileManager.MapItem.PlayerMesh;
-                if (corridor[i] == 'a')
-                    data.scrnInfoData[Row * 43 + x] = (byte)TileManager.MapItem.AlienMesh;
-            }
+            Corridor(data, 30, row30);
+            Corridor(data, 41, row41);
             data.time = 300;
             data.dropletsRequired = 80;
             data.totalAlienCount = 10;
@@ -82,17 +60,29 @@ namespace Aqualibrium.Tests
             set.Levels[0] = new Level(data);
             game.gameEngine.LevelSet = set;
             game.gameEngine.Level = 0;
-            game.gameEngine.Difficulty = difficulty;
+            game.gameEngine.Difficulty = GameMain.Difficulty.Hard;
             game.gameState.SetState(GameState.GameEngine);
-            for (int i = 0; i < 300 && game.gameState.GetState() != GameState.GameEngine; i++)
-                game.RunOneFrame();
-            Assert.Equal(GameState.GameEngine, game.gameState.GetState());
-            Steps(3);
+            Harness.RunUntil(game, () => game.gameState.GetState() == GameState.GameEngine);
+            Harness.Run(game, 3);
         }
 
-        Alien Add(int tileX, Alien.Type type)
+        static void Corridor(LevelData data, int y, string tiles)
         {
-            Alien alien = new Alien(game, tileX * 24, Row * 24, type, Direction.Right);
+            for (int i = 0; i < tiles.Length; i++)
+            {
+                int x = 10 + i;
+                if (tiles[i] != '#')
+                    data.wallRows[y] &= ~(1UL << x);
+                if (tiles[i] == 'p')
+                    data.scrnInfoData[y * 43 + x] = (byte)TileManager.MapItem.PlayerMesh;
+                if (tiles[i] == 'a')
+                    data.scrnInfoData[y * 43 + x] = (byte)TileManager.MapItem.AlienMesh;
+            }
+        }
+
+        Alien Add(int tileX, int tileY, Alien.Type type)
+        {
+            Alien alien = new Alien(game, tileX * 24, tileY * 24, type, Direction.Right);
             game.gameEngine.AddAlien(alien);
             Assert.Contains(alien, game.gameEngine.Aliens);
             return alien;
@@ -109,13 +99,13 @@ namespace Aqualibrium.Tests
         [Fact]
         public void AliensCrossAlienMeshButNotRockOrPlayerMesh()
         {
-            StartLevel("#p..a...p#", GameMain.Difficulty.Hard);
-            Alien alien = Add(12, Alien.Type.SpeedyAlien);
+            StartLevel("#p..a...p#", "#......#");
+            Alien alien = Add(12, 30, Alien.Type.SpeedyAlien);
             bool crossed = false;
             for (int i = 0; i < 600; i++)
             {
                 game.RunOneFrame();
-                Assert.Equal(Row * 24, alien.Y);
+                Assert.Equal(30 * 24, alien.Y);
                 Assert.InRange(alien.X, 12 * 24, 17 * 24);
                 Assert.InRange(Claims(), 1, 2);
                 crossed |= alien.X == 16 * 24;
@@ -125,38 +115,42 @@ namespace Aqualibrium.Tests
         }
 
         [Fact]
-        public void AShotAlienScoresAndCountsOnceAndTheAwardmentOnce()
+        public void TheGunKillsAnAlienWhichScoresAndCountsOnceAndTheAwardmentOnce()
         {
-            StartLevel("#........#", GameMain.Difficulty.Hard);
+            // A sleepy alien five tiles right of the player stays asleep
+            StartLevel("#", "#..........#");
+            game.gameEngine.Player.Gun = Player.GunType.OneShot;
             PlayerManager.PlayerAwardment kills = game.playerManager.Data.killLotsAliens;
-            Alien alien = Add(12, Alien.Type.OneShotAlien);
-            Steps(2);
+            Alien alien = Add(21, 41, Alien.Type.SleepyAlien);
+            Harness.Run(game, 2);
             int score = game.gameEngine.Score;
             int number = kills.number;
 
-            alien.Kill(new GameTime());
+            Harness.Tap(game, Keys.Space);
+            Harness.RunUntil(game, () => game.gameEngine.Score != score, 60);
             alien.Kill(new GameTime());
             Assert.Equal(score + GameEngine.AlienDeathScore, game.gameEngine.Score);
             Assert.Equal(number + 1, kills.number);
             Assert.Equal(0, Claims());
-            Steps(GameEngine.AlienDyingTicks + 1);
-            Assert.DoesNotContain(alien, game.gameEngine.Aliens);
+            Harness.RunUntil(game, () => !game.gameEngine.Aliens.Contains(alien), GameEngine.AlienDyingTicks + 1);
 
             kills.number = GameMain.NumberOfAliensToKill;
             kills.unlocked = false;
-            Add(12, Alien.Type.SleepyAlien).Kill(new GameTime());
-            Assert.True(kills.unlocked);
+            Add(21, 41, Alien.Type.SleepyAlien);
+            Harness.Run(game, 30);
+            Harness.Tap(game, Keys.Space);
+            Harness.RunUntil(game, () => kills.unlocked, 60);
             Assert.Equal(GameMain.NumberOfAliensToKill, kills.number);
         }
 
         [Fact]
         public void TouchingTheAlienKillsThePlayerOnHard()
         {
-            StartLevel("#........#", GameMain.Difficulty.Hard);
+            StartLevel("#", "#......#");
             Player player = game.gameEngine.Player;
             Alien alien = new Alien(game, player.X, player.Y, Alien.Type.SleepyAlien, Direction.Left);
             game.gameEngine.AddAlien(alien);
-            Steps(2);
+            Harness.Run(game, 2);
             Assert.True(player.Dying);
         }
     }
