@@ -53,7 +53,7 @@ namespace Aqualibrium.Tests
 
         public static bool Settled(GameMain game)
         {
-            return Get<object>(game.menuScreen, "stateTransition").ToString() == "None";
+            return Get<object>(game.menuScreen, "stateTransition").ToString() == "None" && !game.purchaseManager.InProgress;
         }
 
         public static void Set(object target, string field, object value)

@@ -1,0 +1,121 @@
+using System.IO;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Aqualibrium.Tests
+{
+    public class MenuTests
+    {
+        private static MenuScreen.MenuPosition Position(GameMain game)
+        {
+            return Harness.Get<MenuScreen.MenuPosition>(game.menuScreen, "menuPosition");
+        }
+
+        private static void Enter(GameMain game, MenuScreen.MenuState expected)
+        {
+            Harness.Tap(game, Keys.Enter);
+            Harness.RunUntil(game, () => Harness.MenuState(game) == expected && Harness.Settled(game));
+        }
+
+        private static void Back(GameMain game)
+        {
+            Harness.Tap(game, Keys.Escape);
+            Harness.RunUntil(game, () => Harness.MenuState(game) == MenuScreen.MenuState.MenuScreen && Harness.Settled(game));
+        }
+
+        [Fact]
+        public void MainMenuWrapsAndOffersTheFullGameOnlyInTrial()
+        {
+            Harness.NewDataHome();
+            using (GameMain game = Harness.StartToMenu())
+            {
+                Harness.Tap(game, Keys.Up);
+                Assert.Equal(MenuScreen.MenuPosition.Credits, Position(game));
+                Harness.Tap(game, Keys.Down);
+                Assert.Equal(MenuScreen.MenuPosition.PlayGame, Position(game));
+
+                Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.HintsAndTips);
+                Harness.Tap(game, Keys.Down);
+                Assert.Equal(MenuScreen.MenuPosition.BuyFullGame, Position(game));
+
+                game.playerManager.Data.purchased = PurchasedState.Yes;
+                Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.HintsAndTips);
+                Harness.Tap(game, Keys.Down);
+                Assert.Equal(MenuScreen.MenuPosition.Credits, Position(game));
+            }
+        }
+
+        [Fact]
+        public void LevelChooserOpensPerDifficultyAndShowsRecords()
+        {
+            Harness.NewDataHome();
+            using (GameMain game = Harness.StartToMenu())
+            {
+                Enter(game, MenuScreen.MenuState.PlayGameChooseSet);
+                Harness.Tap(game, Keys.Down);
+                Harness.Tap(game, Keys.Down);
+                Enter(game, MenuScreen.MenuState.PlayGameChooseLevel);
+                Assert.Equal(GameMain.Difficulty.Normal, game.gameEngine.Difficulty);
+                Assert.Same(game.LevelSets[0], game.gameEngine.LevelSet);
+
+                int page = Harness.Get<int>(game.menuScreen, "statsDisplay");
+                Harness.Run(game, 301);
+                Assert.Equal(page % 3 + 1, Harness.Get<int>(game.menuScreen, "statsDisplay"));
+                Harness.Tap(game, Keys.Tab);
+                Harness.RunUntil(game, () => Harness.MenuState(game) == MenuScreen.MenuState.LevelHighscores && Harness.Settled(game));
+            }
+        }
+
+        [Fact]
+        public void EveryMenuScreenOpensAndDraws()
+        {
+            Harness.NewDataHome();
+            using (GameMain game = Harness.StartToMenu())
+            {
+                Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.Awardments);
+                Enter(game, MenuScreen.MenuState.Awardments);
+                Back(game);
+
+                Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.HighScores);
+                Enter(game, MenuScreen.MenuState.Highscores);
+                Harness.Tap(game, Keys.Right);
+                Back(game);
+
+                Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.HintsAndTips);
+                Enter(game, MenuScreen.MenuState.HintsAndTips);
+                for (int page = 1; page <= 10; page++)
+                {
+                    Harness.Tap(game, Keys.Enter);
+                    Assert.Equal(page % 10, Harness.Get<int>(game.menuScreen, "hintScreen"));
+                }
+                Back(game);
+
+                Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.Credits);
+                Enter(game, MenuScreen.MenuState.Credits);
+                int top = Harness.Get<int>(game.menuScreen, "gamecompleteY");
+                Harness.Run(game, 30);
+                Assert.True(Harness.Get<int>(game.menuScreen, "gamecompleteY") < top);
+                Back(game);
+            }
+        }
+
+        [Fact]
+        public void SettingsToggleIsSavedOnLeaving()
+        {
+            string dataHome = Harness.NewDataHome();
+            bool before;
+            using (GameMain game = Harness.StartToMenu())
+            {
+                before = game.playerManager.Data.gameoverHighscores;
+                Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.Settings);
+                Enter(game, MenuScreen.MenuState.Settings);
+                Harness.Tap(game, Keys.Enter);
+                Back(game);
+            }
+            using (GameMain game = Harness.StartToPressStart())
+            {
+                Assert.Equal(!before, game.playerManager.Data.gameoverHighscores);
+            }
+        }
+    }
+}
