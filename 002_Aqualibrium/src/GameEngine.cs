@@ -3467,7 +3467,7 @@ namespace Aqualibrium
 			new Tutorial(Tutorial.Type.BoxText, "by dropping a block"),
 			new Tutorial(Tutorial.Type.BoxText, "where highlighted using"),
 			new Tutorial(Tutorial.Type.BoxText, "the [ button."),
-			new Tutorial(Tutorial.Type.WaitForMapTile, 11, 14, TileManager.MapItem.Block),
+			new Tutorial(Tutorial.Type.WaitForMapTile, 11, 14, TileManager.MapItem.NewBlock),
 			new Tutorial(Tutorial.Type.WipeHighlights),
 			new Tutorial(Tutorial.Type.Box, -1, -1, 350),
 			new Tutorial(Tutorial.Type.BoxText, "You can speed up"),
