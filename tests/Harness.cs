@@ -83,6 +83,20 @@ namespace Aqualibrium.Tests
             Run(game, frames);
         }
 
+        /// <summary>Holds a key down until done, then lets it go.</summary>
+        public static void Hold(GameMain game, Keys key, Func<bool> done, int maxFrames = 600)
+        {
+            Keys().Add(key);
+            try
+            {
+                RunUntil(game, done, maxFrames);
+            }
+            finally
+            {
+                Keys().Remove(key);
+            }
+        }
+
         public static MenuScreen.MenuState MenuState(GameMain game)
         {
             return Get<MenuScreen.MenuState>(game.menuScreen, "menuState");
