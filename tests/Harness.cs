@@ -53,7 +53,7 @@ namespace Aqualibrium.Tests
 
         public static bool Settled(GameMain game)
         {
-            return Get<object>(game.menuScreen, "stateTransition").ToString() == "None";
+            return Get<object>(game.menuScreen, "stateTransition").ToString() == "None" && !game.purchaseManager.InProgress;
         }
 
         public static void Set(object target, string field, object value)
@@ -81,6 +81,20 @@ namespace Aqualibrium.Tests
             Run(game, frames);
             Keys().Remove(key);
             Run(game, frames);
+        }
+
+        /// <summary>Holds a key down until done, then lets it go.</summary>
+        public static void Hold(GameMain game, Keys key, Func<bool> done, int maxFrames = 600)
+        {
+            Keys().Add(key);
+            try
+            {
+                RunUntil(game, done, maxFrames);
+            }
+            finally
+            {
+                Keys().Remove(key);
+            }
         }
 
         public static MenuScreen.MenuState MenuState(GameMain game)
