@@ -97,6 +97,13 @@ namespace Aqualibrium.Tests
             }
         }
 
+        /// <summary>Holds a direction until the player stands square on the tile.</summary>
+        public static void Walk(GameMain game, Keys key, int tileX, int tileY)
+        {
+            Player player = game.gameEngine.Player;
+            Hold(game, key, () => player.X == tileX * 24 && player.Y == tileY * 24);
+        }
+
         public static MenuScreen.MenuState MenuState(GameMain game)
         {
             return Get<MenuScreen.MenuState>(game.menuScreen, "menuState");

@@ -12,13 +12,6 @@ namespace Aqualibrium.Tests
             return texts.Count > 0 && texts[0] == firstLine;
         }
 
-        /// <summary>Holds a direction until the player stands square on the tile.</summary>
-        private static void Walk(GameMain game, Keys key, int tileX, int tileY)
-        {
-            Player player = game.gameEngine.Player;
-            Harness.Hold(game, key, () => player.X == tileX * 24 && player.Y == tileY * 24);
-        }
-
         [Fact]
         public void TutorialBoxesWaitForTheFirstSwitchAndTheDissolvedTiles()
         {
@@ -36,8 +29,8 @@ namespace Aqualibrium.Tests
                 Assert.True(Showing(game, "Doors can be"));
 
                 // The switch at (10,40) opens the door that lets the reservoir onto the dissolving tiles.
-                Walk(game, Keys.Left, 11, 41);
-                Walk(game, Keys.Up, 11, 40);
+                Harness.Walk(game, Keys.Left, 11, 41);
+                Harness.Walk(game, Keys.Up, 11, 40);
                 Harness.Hold(game, Keys.Left, () => game.gameEngine.GetMapSquare(10, 40) == TileManager.MapItem.ButtonRightOpen);
                 Harness.RunUntil(game, () => Showing(game, "Only you can"), 60 * 60);
                 Assert.Equal(TileManager.MapItem.Blank, game.gameEngine.GetMapSquare(21, 34));
