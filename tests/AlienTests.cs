@@ -33,36 +33,10 @@ namespace Aqualibrium.Tests
         /// </summary>
         void StartLevel(string row30, string row41)
         {
-            LevelData data = new LevelData();
-            data.width = 43;
-            data.height = 44;
-            data.wallRows = new ulong[44];
-            data.scrnInfoData = new byte[43 * 44];
-            for (int y = 0; y < 44; y++)
-                data.wallRows[y] = (1UL << 43) - 1;
+            LevelData data = Harness.RockLevel();
             Corridor(data, 30, row30);
             Corridor(data, 41, row41);
-            data.time = 300;
-            data.dropletsRequired = 80;
-            data.totalAlienCount = 10;
-            data.wallColours = new WallColour[12];
-            for (int i = 0; i < 12; i++)
-                data.wallColours[i] = new WallColour();
-            data.liquidType = (int)DropletType.Water;
-            data.guns = new AqualibriumLevelData.Gun[0];
-            data.doors = new AqualibriumLevelData.Door[0];
-            data.maxDroplets = 100;
-            data.awards = new LevelAwards[3];
-            for (int i = 0; i < 3; i++)
-                data.awards[i] = new LevelAwards { scores = new int[] { 0, 10, 20, 30 }, times = new double[] { 0, 90, 60, 45 } };
-
-            LevelSet set = game.LevelSets[0];
-            set.Levels[0] = new Level(data);
-            game.gameEngine.LevelSet = set;
-            game.gameEngine.Level = 0;
-            game.gameEngine.Difficulty = GameMain.Difficulty.Hard;
-            game.gameState.SetState(GameState.GameEngine);
-            Harness.RunUntil(game, () => game.gameState.GetState() == GameState.GameEngine);
+            Harness.Play(game, data, GameMain.Difficulty.Hard);
             Harness.Run(game, 3);
         }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using AqualibriumLevelData;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -102,6 +103,56 @@ namespace Aqualibrium.Tests
         {
             Player player = game.gameEngine.Player;
             Hold(game, key, () => player.X == tileX * 24 && player.Y == tileY * 24);
+        }
+
+        /// <summary>Presses Enter and waits for the menu to settle in the expected state.</summary>
+        public static void Choose(GameMain game, MenuScreen.MenuState expected)
+        {
+            Tap(game, Microsoft.Xna.Framework.Input.Keys.Enter);
+            RunUntil(game, () => MenuState(game) == expected && Settled(game));
+        }
+
+        /// <summary>Rock everywhere (brown, so not empty in the pixel buffer); tests open what they need.</summary>
+        public static LevelData RockLevel()
+        {
+            LevelData data = new LevelData();
+            data.width = 43;
+            data.height = 44;
+            data.wallRows = new ulong[44];
+            data.scrnInfoData = new byte[43 * 44];
+            for (int y = 0; y < 44; y++)
+                data.wallRows[y] = (1UL << 43) - 1;
+            data.time = 300;
+            data.dropletsRequired = 80;
+            data.totalAlienCount = 10;
+            data.wallColours = new WallColour[12];
+            for (int i = 0; i < 12; i++)
+                data.wallColours[i] = new WallColour { r = 90, g = 60, b = 30 };
+            data.liquidType = (int)DropletType.Water;
+            data.guns = new AqualibriumLevelData.Gun[0];
+            data.doors = new AqualibriumLevelData.Door[0];
+            data.maxDroplets = 100;
+            data.awards = new LevelAwards[3];
+            for (int i = 0; i < 3; i++)
+                data.awards[i] = new LevelAwards { scores = new int[] { 0, 10, 20, 30 }, times = new double[] { 0, 90, 60, 45 } };
+            return data;
+        }
+
+        /// <summary>Plays the level in place of the first Orcna level, in memory.</summary>
+        public static void Play(GameMain game, LevelData data, GameMain.Difficulty difficulty)
+        {
+            LevelSet set = game.LevelSets[0];
+            set.Levels[0] = new Level(data);
+            game.gameEngine.LevelSet = set;
+            game.gameEngine.Level = 0;
+            game.gameEngine.Difficulty = difficulty;
+            game.gameState.SetState(GameState.GameEngine);
+            RunUntil(game, () => game.gameState.GetState() == GameState.GameEngine);
+        }
+
+        public static string EngineState(GameMain game)
+        {
+            return Get<object>(game.gameEngine, "state").ToString();
         }
 
         public static MenuScreen.MenuState MenuState(GameMain game)

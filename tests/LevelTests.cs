@@ -6,24 +6,13 @@ namespace Aqualibrium.Tests
 {
     public class LevelTests
     {
-        private static string EngineState(GameMain game)
-        {
-            return Harness.Get<object>(game.gameEngine, "state").ToString();
-        }
-
-        private static void Enter(GameMain game, MenuScreen.MenuState expected)
-        {
-            Harness.Tap(game, Keys.Enter);
-            Harness.RunUntil(game, () => Harness.MenuState(game) == expected && Harness.Settled(game));
-        }
-
         /// <summary>From the main menu, through the set chooser, to the level chooser of a difficulty.</summary>
         private static void ChooseDifficulty(GameMain game, GameMain.Difficulty difficulty)
         {
-            Enter(game, MenuScreen.MenuState.PlayGameChooseSet);
+            Harness.Choose(game, MenuScreen.MenuState.PlayGameChooseSet);
             for (int i = 0; i <= (int)difficulty; i++)
                 Harness.Tap(game, Keys.Down);
-            Enter(game, MenuScreen.MenuState.PlayGameChooseLevel);
+            Harness.Choose(game, MenuScreen.MenuState.PlayGameChooseLevel);
         }
 
         [Fact]
@@ -43,8 +32,8 @@ namespace Aqualibrium.Tests
                 Harness.Walk(game, Keys.Down, 21, 15);
                 Harness.Walk(game, Keys.Left, 16, 15);
 
-                Harness.Hold(game, Keys.RightShift, () => EngineState(game) != "Normal", 60 * 120);
-                Assert.Equal("LevelComplete", EngineState(game));
+                Harness.Hold(game, Keys.RightShift, () => Harness.EngineState(game) != "Normal", 60 * 120);
+                Assert.Equal("LevelComplete", Harness.EngineState(game));
                 Harness.RunUntil(game, () => !game.storageManager.IsBusy);
 
                 PlayerManager.PlayerLevel[] levels = game.playerManager.GetPlayerSetFromLevelSet(game.LevelSets[0]).difficulties[(int)GameMain.Difficulty.Hard].levels;

@@ -11,12 +11,6 @@ namespace Aqualibrium.Tests
             return Harness.Get<MenuScreen.MenuPosition>(game.menuScreen, "menuPosition");
         }
 
-        private static void Enter(GameMain game, MenuScreen.MenuState expected)
-        {
-            Harness.Tap(game, Keys.Enter);
-            Harness.RunUntil(game, () => Harness.MenuState(game) == expected && Harness.Settled(game));
-        }
-
         private static void Back(GameMain game)
         {
             Harness.Tap(game, Keys.Escape);
@@ -51,10 +45,10 @@ namespace Aqualibrium.Tests
             Harness.NewDataHome();
             using (GameMain game = Harness.StartToMenu())
             {
-                Enter(game, MenuScreen.MenuState.PlayGameChooseSet);
+                Harness.Choose(game, MenuScreen.MenuState.PlayGameChooseSet);
                 Harness.Tap(game, Keys.Down);
                 Harness.Tap(game, Keys.Down);
-                Enter(game, MenuScreen.MenuState.PlayGameChooseLevel);
+                Harness.Choose(game, MenuScreen.MenuState.PlayGameChooseLevel);
                 Assert.Equal(GameMain.Difficulty.Normal, game.gameEngine.Difficulty);
                 Assert.Same(game.LevelSets[0], game.gameEngine.LevelSet);
 
@@ -73,16 +67,16 @@ namespace Aqualibrium.Tests
             using (GameMain game = Harness.StartToMenu())
             {
                 Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.Awardments);
-                Enter(game, MenuScreen.MenuState.Awardments);
+                Harness.Choose(game, MenuScreen.MenuState.Awardments);
                 Back(game);
 
                 Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.HighScores);
-                Enter(game, MenuScreen.MenuState.Highscores);
+                Harness.Choose(game, MenuScreen.MenuState.Highscores);
                 Harness.Tap(game, Keys.Right);
                 Back(game);
 
                 Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.HintsAndTips);
-                Enter(game, MenuScreen.MenuState.HintsAndTips);
+                Harness.Choose(game, MenuScreen.MenuState.HintsAndTips);
                 for (int page = 1; page <= 10; page++)
                 {
                     Harness.Tap(game, Keys.Enter);
@@ -91,7 +85,7 @@ namespace Aqualibrium.Tests
                 Back(game);
 
                 Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.Credits);
-                Enter(game, MenuScreen.MenuState.Credits);
+                Harness.Choose(game, MenuScreen.MenuState.Credits);
                 int top = Harness.Get<int>(game.menuScreen, "gamecompleteY");
                 Harness.Run(game, 30);
                 Assert.True(Harness.Get<int>(game.menuScreen, "gamecompleteY") < top);
@@ -108,7 +102,7 @@ namespace Aqualibrium.Tests
             {
                 before = game.playerManager.Data.gameoverHighscores;
                 Harness.Set(game.menuScreen, "menuPosition", MenuScreen.MenuPosition.Settings);
-                Enter(game, MenuScreen.MenuState.Settings);
+                Harness.Choose(game, MenuScreen.MenuState.Settings);
                 Harness.Tap(game, Keys.Enter);
                 Back(game);
             }

@@ -22,35 +22,11 @@ namespace Aqualibrium.Tests
             game = Harness.StartToPressStart();
             game.IsFixedTimeStep = false;
 
-            LevelData data = new LevelData();
-            data.width = 43;
-            data.height = 44;
-            data.wallRows = new ulong[44];
-            data.scrnInfoData = new byte[43 * 44];
-            for (int y = 0; y < 44; y++)
-                data.wallRows[y] = (1UL << 43) - 1;
+            LevelData data = Harness.RockLevel();
             for (int x = 11; x <= 25; x++)
                 data.wallRows[41] &= ~(1UL << x);
-            data.time = 300;
-            data.dropletsRequired = 80;
-            data.wallColours = new WallColour[12];
-            for (int i = 0; i < 12; i++)
-                data.wallColours[i] = new WallColour { r = 90, g = 60, b = 30 };
-            data.liquidType = (int)DropletType.Water;
             data.guns = new AqualibriumLevelData.Gun[] { new AqualibriumLevelData.Gun { x = 25 * 24, y = Row, maxX = 2000, maxY = 2000, type = (int)GunType.FastHGunLeft } };
-            data.doors = new AqualibriumLevelData.Door[0];
-            data.maxDroplets = 100;
-            data.awards = new LevelAwards[3];
-            for (int i = 0; i < 3; i++)
-                data.awards[i] = new LevelAwards { scores = new int[] { 0, 10, 20, 30 }, times = new double[] { 0, 90, 60, 45 } };
-
-            LevelSet set = game.LevelSets[0];
-            set.Levels[0] = new Level(data);
-            game.gameEngine.LevelSet = set;
-            game.gameEngine.Level = 0;
-            game.gameEngine.Difficulty = GameMain.Difficulty.Easy;
-            game.gameState.SetState(GameState.GameEngine);
-            Harness.RunUntil(game, () => game.gameState.GetState() == GameState.GameEngine);
+            Harness.Play(game, data, GameMain.Difficulty.Easy);
         }
 
         public void Dispose()

@@ -5,9 +5,12 @@ namespace Aqualibrium.Tests
 {
     public class PauseTests
     {
-        private static string EngineState(GameMain game)
+        private static void PlayFirstLevel(GameMain game, GameMain.Difficulty difficulty)
         {
-            return Harness.Get<object>(game.gameEngine, "state").ToString();
+            game.gameEngine.LevelSet = game.LevelSets[0];
+            game.gameEngine.Difficulty = difficulty;
+            game.gameState.SetState(GameState.GameEngine);
+            Harness.RunUntil(game, () => game.gameState.GetState() == GameState.GameEngine);
         }
 
         [Fact]
@@ -16,21 +19,18 @@ namespace Aqualibrium.Tests
             Harness.NewDataHome();
             using (GameMain game = Harness.StartToMenu())
             {
-                game.gameEngine.LevelSet = game.LevelSets[0];
-                game.gameEngine.Difficulty = GameMain.Difficulty.Easy;
-                game.gameState.SetState(GameState.GameEngine);
-                Harness.RunUntil(game, () => game.gameState.GetState() == GameState.GameEngine);
+                PlayFirstLevel(game, GameMain.Difficulty.Easy);
                 Harness.Walk(game, Keys.Up, 16, 30);
 
                 Harness.Tap(game, Keys.Escape);
-                Assert.Equal("Paused", EngineState(game));
+                Assert.Equal("Paused", Harness.EngineState(game));
                 Harness.Tap(game, Keys.Enter);
-                Assert.Equal("Normal", EngineState(game));
+                Assert.Equal("Normal", Harness.EngineState(game));
 
                 Harness.Tap(game, Keys.Escape);
                 Harness.Tap(game, Keys.Down);
                 Harness.Tap(game, Keys.Enter);
-                Assert.Equal("Normal", EngineState(game));
+                Assert.Equal("Normal", Harness.EngineState(game));
                 Assert.Equal(41 * 24, game.gameEngine.Player.Y);
 
                 Harness.Tap(game, Keys.Escape);
@@ -46,12 +46,9 @@ namespace Aqualibrium.Tests
             Harness.NewDataHome();
             using (GameMain game = Harness.StartToMenu())
             {
-                game.gameEngine.LevelSet = game.LevelSets[0];
-                game.gameEngine.Difficulty = GameMain.Difficulty.Hard;
-                game.gameState.SetState(GameState.GameEngine);
-                Harness.RunUntil(game, () => game.gameState.GetState() == GameState.GameEngine);
-                Harness.Hold(game, Keys.RightShift, () => EngineState(game) != "Normal", 60 * 60);
-                Assert.Equal("TimeUp", EngineState(game));
+                PlayFirstLevel(game, GameMain.Difficulty.Hard);
+                Harness.Hold(game, Keys.RightShift, () => Harness.EngineState(game) != "Normal", 60 * 60);
+                Assert.Equal("TimeUp", Harness.EngineState(game));
             }
         }
     }
