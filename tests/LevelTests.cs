@@ -6,6 +6,23 @@ namespace Aqualibrium.Tests
 {
     public class LevelTests
     {
+        [Fact]
+        public void TheAllDifficultiesAwardNeedsEveryLevelOfAllThree()
+        {
+            Harness.NewDataHome();
+            using (GameMain game = Harness.StartToPressStart())
+            {
+                PlayerManager.PlayerDifficulty[] difficulties = game.playerManager.GetPlayerSetFromLevelSet(game.LevelSets[0]).difficulties;
+                for (int k = 0; k < 3; k++)
+                {
+                    foreach (PlayerManager.PlayerLevel level in difficulties[k].levels)
+                        level.state = PlayerManager.PlayerLevelState.Complete;
+                    game.gameEngine.RecalculateMedals();
+                    Assert.Equal(k == 2, game.playerManager.Data.completeGameAllDifficulties.unlocked);
+                }
+            }
+        }
+
         /// <summary>From the main menu, through the set chooser, to the level chooser of a difficulty.</summary>
         private static void ChooseDifficulty(GameMain game, GameMain.Difficulty difficulty)
         {

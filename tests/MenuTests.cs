@@ -94,6 +94,35 @@ namespace Aqualibrium.Tests
         }
 
         [Fact]
+        public void AfterAGameTheOnlineTableOpensOnThePageOfTheNewScore()
+        {
+            Harness.NewDataHome();
+            System.Environment.SetEnvironmentVariable("SIGNED_IN_GAMERTAG", "Tester");
+            try
+            {
+                using (GameMain game = Harness.StartToMenu())
+                {
+                    int highlight;
+                    for (int i = 0; i < 7; i++)
+                        game.highscoreManager.AddScore(null, null, GameMain.Difficulty.Easy, null, "Other" + i, 0, 1000 + i, System.DateTime.UtcNow, 0, true, out highlight, out highlight, out highlight, out highlight);
+
+                    Harness.Play(game, Harness.RockLevel(), GameMain.Difficulty.Easy);
+                    game.gameEngine.Score = 10;
+                    game.gameState.SetState(GameState.MainMenu);
+                    Harness.RunUntil(game, () => game.gameState.GetState() == GameState.MainMenu);
+
+                    Assert.Equal(MenuScreen.MenuState.Highscores, Harness.MenuState(game));
+                    Assert.Equal(2, Harness.Get<int>(game.menuScreen, "statsDisplay"));
+                    Assert.Equal(5, Harness.Get<int>(game.menuScreen, "highscoreDisplayStart"));
+                }
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("SIGNED_IN_GAMERTAG", null);
+            }
+        }
+
+        [Fact]
         public void SettingsToggleIsSavedOnLeaving()
         {
             string dataHome = Harness.NewDataHome();

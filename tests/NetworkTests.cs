@@ -47,6 +47,11 @@ namespace Aqualibrium.Tests
 
                     HighscoreTable table = game.highscoreManager.RetrieveHighscoreTableSet(game.LevelSets[0], GameMain.Difficulty.Easy).tables[0];
                     Harness.RunUntil(game, () => table.scoreOnlineHighscores.Exists(h => h.name == "Peer" && h.score == 4321));
+
+                    // The set-wide checksums that peers compare follow the new record.
+                    HighscoreTableSet set = game.highscoreManager.RetrieveHighscoreTableSet(game.LevelSets[0], GameMain.Difficulty.Easy);
+                    Assert.Equal(table.scoreOnlineHighscoresChecksum, set.scoreOnlineHighscoresChecksum);
+                    Assert.Equal(table.timeOnlineHighscoresChecksum, set.timeOnlineHighscoresChecksum);
                 }
             }
             finally

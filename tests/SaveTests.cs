@@ -44,6 +44,24 @@ namespace Aqualibrium.Tests
         }
 
         [Fact]
+        public void AnAwardMissingFromAnOlderSaveKeepsItsDefault()
+        {
+            string dataHome = Harness.NewDataHome();
+            using (GameMain game = Harness.StartToPressStart())
+            {
+            }
+            string player = Path.Combine(Harness.SaveFolder(dataHome), "Player.xml");
+            string xml = File.ReadAllText(player);
+            int start = xml.IndexOf("<allGoldMedals>");
+            int end = xml.IndexOf("</allGoldMedals>") + "</allGoldMedals>".Length;
+            File.WriteAllText(player, xml.Remove(start, end - start));
+            using (GameMain game = Harness.StartToPressStart())
+            {
+                Assert.NotNull(game.playerManager.Data.allGoldMedals);
+            }
+        }
+
+        [Fact]
         public void NormalStatisticsSurviveARestart()
         {
             Harness.NewDataHome();
@@ -78,6 +96,12 @@ namespace Aqualibrium.Tests
                 Harness.RunUntil(game, () => game.menuScreen.storageLoadFailure);
                 Harness.Run(game, 60);
                 Assert.Equal(MenuScreen.MenuState.LoadData, Harness.MenuState(game));
+
+                // The storage box is answered and loading tries again, now with a folder that works.
+                string dataHome = Harness.NewDataHome();
+                Harness.RunUntil(game, () => Harness.MenuState(game) == MenuScreen.MenuState.PreLoad);
+                Assert.Single(game.LevelSets);
+                Assert.True(File.Exists(Path.Combine(Harness.SaveFolder(dataHome), "Player.xml")));
             }
         }
     }

@@ -153,6 +153,7 @@ namespace Aqualibrium
             // sounds are loaded.
             PlayTune(Tune.TitleMusic);
             endMusic = game.Content.Load<Song>("Audio/Music/EndMusic");
+            introMusic = game.Content.Load<Song>("Audio/Music/IntroMusic");
 
             // load all the sounds
             sound000 = game.Content.Load<SoundEffect>("Audio/Sounds/000SE");

@@ -980,7 +980,7 @@ namespace Aqualibrium
 						}
 					}
 
-					if (differencesCompleted == 2)
+					if (differencesCompleted == 3)
 					{
 						if (!game.playerManager.Data.completeGameAllDifficulties.unlocked)
 						{

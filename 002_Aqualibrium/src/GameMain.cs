@@ -245,6 +245,8 @@ namespace Aqualibrium
         /// </summary>
         public void LoadMapData()
         {
+            // A retried load after a storage failure builds the sets again.
+            levelSets.Clear();
             trainingLevelSet = new LevelSet(this, "Velnolio", "Training");
             game.menuScreen.PercentLoaded = 5;
 

@@ -515,6 +515,7 @@ namespace Aqualibrium
                     onlineScoreHighlight = InsertHighscore(table.scoreOnlineHighscores, highscore, InsertType.OnlyOneName);
 
                     RecalculateScoreChecksum(table);
+                    RecalculateSetScoreChecksum(set);
 
                     if (!fromNetwork)
                     {
@@ -540,6 +541,7 @@ namespace Aqualibrium
                     onlineTimeHighlight = InsertHighscore(table.timeOnlineHighscores, highscore, InsertType.OnlyOneName);
 
                     RecalculateTimeChecksum(table);
+                    RecalculateSetTimeChecksum(set);
 
                     if (!fromNetwork)
                     {

@@ -115,9 +115,9 @@ namespace Aqualibrium
 				return;
 			
 			GameMain.Difficulty difficulty;
-			if (result.Filename.Contains("Easy"))
+			if (result.Filename.EndsWith("-Easy.xml"))
 				difficulty =  GameMain.Difficulty.Easy;
-			else if (result.Filename.Contains("Normal"))
+			else if (result.Filename.EndsWith("-Normal.xml"))
 				difficulty = GameMain.Difficulty.Normal;
 			else
 				difficulty = GameMain.Difficulty.Hard;

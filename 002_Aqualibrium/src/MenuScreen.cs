@@ -361,15 +361,17 @@ namespace Aqualibrium
             if (game.playerManager.Data == null ||
                 game.playerManager.Data.gameoverHighscores == true)
             {
+                // statsDisplay is set first, because entering Highscores opens the page of the
+                // highlight in the table it names.
                 if (onlineHighscoreHighlight >= 0)
                 {
-                    SetMenuState(MenuState.Highscores);
                     statsDisplay = 2;
+                    SetMenuState(MenuState.Highscores);
                 }
                 else if (highscoreHighlight >= 0)
                 {
-                    SetMenuState(MenuState.Highscores);
                     statsDisplay = 1;
+                    SetMenuState(MenuState.Highscores);
                 }
             }
 
@@ -1189,6 +1191,8 @@ namespace Aqualibrium
 						result = null;
 
 						game.storageManager.Enable();
+						// An empty spinner makes WaitForStorage start the loader thread again.
+						particles.Clear();
 						preloadState = PreLoadState.WaitForStorage;
 					}
 					break;
@@ -1711,7 +1715,7 @@ namespace Aqualibrium
 		/// </summary>
 		private void UpdateSignedOut(GameTime gameTime)
 		{
-			if (Guide.IsVisible == false)
+			if (result == null && Guide.IsVisible == false)
 			{
 				List<String> options = new List<String>();
 				options.Add("OK");

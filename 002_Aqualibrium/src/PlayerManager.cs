@@ -222,17 +222,16 @@ namespace Aqualibrium
                             foreach (PlayerLevelSet innerSet in playerDataLoad.sets)
                                 if (innerSet.name == outerSet.name && innerSet.developer == outerSet.developer)
                                     outerSet.difficulties = innerSet.difficulties;
-                        // These awards are copied as loaded, even if null. Only the two below fall
-                        // back to defaults when missing.
-                        data.completeFirstLevel = playerDataLoad.completeFirstLevel;
-                        data.completeFirstFiveLevels = playerDataLoad.completeFirstFiveLevels;
-                        data.completeLevel12NoGun = playerDataLoad.completeLevel12NoGun;
-                        data.completeGame = playerDataLoad.completeGame;
-                        data.fortyGoldMedals = playerDataLoad.fortyGoldMedals;
-                        data.completeGameAllDifficulties = playerDataLoad.completeGameAllDifficulties;
+                        // An award missing from the file keeps its default.
+                        data.completeFirstLevel = playerDataLoad.completeFirstLevel != null ? playerDataLoad.completeFirstLevel : data.completeFirstLevel;
+                        data.completeFirstFiveLevels = playerDataLoad.completeFirstFiveLevels != null ? playerDataLoad.completeFirstFiveLevels : data.completeFirstFiveLevels;
+                        data.completeLevel12NoGun = playerDataLoad.completeLevel12NoGun != null ? playerDataLoad.completeLevel12NoGun : data.completeLevel12NoGun;
+                        data.completeGame = playerDataLoad.completeGame != null ? playerDataLoad.completeGame : data.completeGame;
+                        data.fortyGoldMedals = playerDataLoad.fortyGoldMedals != null ? playerDataLoad.fortyGoldMedals : data.fortyGoldMedals;
+                        data.completeGameAllDifficulties = playerDataLoad.completeGameAllDifficulties != null ? playerDataLoad.completeGameAllDifficulties : data.completeGameAllDifficulties;
                         data.killLotsAliens = playerDataLoad.killLotsAliens != null ? playerDataLoad.killLotsAliens : data.killLotsAliens;
                         data.collectLotsDroplets = playerDataLoad.collectLotsDroplets != null ? playerDataLoad.collectLotsDroplets : data.collectLotsDroplets;
-                        data.allGoldMedals = playerDataLoad.allGoldMedals;
+                        data.allGoldMedals = playerDataLoad.allGoldMedals != null ? playerDataLoad.allGoldMedals : data.allGoldMedals;
                         data.name = playerDataLoad.name;
                         // A bool missing from the file would load as false.
                         data.vibrate = playerDataLoad.vibrate;
