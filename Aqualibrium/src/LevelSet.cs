@@ -4,11 +4,7 @@ using System.Collections.Generic;
 using AqualibriumLevelData;
 using System.Xml.Serialization;
 
-#if PLATFORM_SCE_PSM_FAKE
-using ContentManager = Microsoft.Xna.Framework.Content.ContentManagerFake;
-#else
 using Microsoft.Xna.Framework.Content;
-#endif
 
 using Microsoft.Xna.Framework.Storage;
 
@@ -63,11 +59,11 @@ namespace Aqualibrium
 			try
 			{
 				System.Console.WriteLine("Loading data from 'Content/MapData/" + developer + "/" + name + "/" + "leveldata'");
-				LevelData[] tmp = game.Content.Load<LevelData[]>("MapData/" + developer + "/"  + name + "/" + "leveldata");
-				levels = new Level[tmp.Length];
-				for (int n = 0; n < tmp.Length; n++)
+				LevelData[] levelData = game.Content.Load<LevelData[]>("MapData/" + developer + "/"  + name + "/" + "leveldata");
+				levels = new Level[levelData.Length];
+				for (int n = 0; n < levelData.Length; n++)
 				{
-					levels[n] = new Level(tmp[n]);
+					levels[n] = new Level(levelData[n]);
 				}
 			}
 			catch (Exception e)
@@ -94,9 +90,9 @@ namespace Aqualibrium
 			}
 
 			// Open a container.
-			StorageManagerRequest reply = new StorageManagerRequest(StorageManagerRequest.RequestType.Load, "_" + developer + "-" + name + "-" + difficulty + ".xml", typeof(List<LevelStatistics>), new StorageManagerRequest.StorageCallback( StorageComplete ));
-			game.storageManager.Request(reply);
-			return reply;
+			StorageManagerRequest request = new StorageManagerRequest(StorageManagerRequest.RequestType.Load, "_" + developer + "-" + name + "-" + difficulty + ".xml", typeof(List<LevelStatistics>), new StorageManagerRequest.StorageCallback( StorageComplete ));
+			game.storageManager.Request(request);
+			return request;
 		}
 		
 		// requests saving of the statistics to the savegame file
@@ -104,9 +100,9 @@ namespace Aqualibrium
 		public StorageManagerRequest SaveLevelStatistics(GameMain.Difficulty difficulty)
 		{
 			// open a container
-			StorageManagerRequest reply = new StorageManagerRequest(StorageManagerRequest.RequestType.Save, "_" + developer + "-" + name + "-" + difficulty + ".xml", statisticsLists[(int) difficulty], typeof(List<LevelStatistics>), new StorageManagerRequest.StorageCallback( StorageComplete ));
-			game.storageManager.Request(reply);
-			return reply;
+			StorageManagerRequest request = new StorageManagerRequest(StorageManagerRequest.RequestType.Save, "_" + developer + "-" + name + "-" + difficulty + ".xml", statisticsLists[(int) difficulty], typeof(List<LevelStatistics>), new StorageManagerRequest.StorageCallback( StorageComplete ));
+			game.storageManager.Request(request);
+			return request;
 		}
 		
 		public void StorageComplete(StorageManagerRequest result)
