@@ -259,17 +259,16 @@ namespace Aqualibrium
 				return;
 			}
 
-			ColorWrapper tileWrapper = game.tileManager.GetMapColorWrapper(tile, offX, offY, out Rectangle sourceColorWrapper);
+			ColorWrapper tileWrapper = game.tileManager.GetMapColorWrapper(tile, offX, offY, out Rectangle sourceRectangle);
 			if (tileWrapper != null)
 			{
 				Rectangle destRectangle = new(x, y, width, height);
 
-				int tile2 = tile;
 				// Blank tiles are copied with the other copy mode so they overwrite what is
 				// beneath instead of blending.
-				bool copyMode = tile2 != (int)TileManager.MapItem.Blank;
+				bool copyMode = tile != (int)TileManager.MapItem.Blank;
 
-				mainArea.Copy(tileWrapper, destRectangle, sourceColorWrapper, copyMode);
+				mainArea.Copy(tileWrapper, destRectangle, sourceRectangle, copyMode);
 			}
 		}
 
@@ -309,9 +308,9 @@ namespace Aqualibrium
 		/// <param name="y"></param>
 		public void PlotTileRaw(int tile, int x, int y)
 		{
-			// The single-tile overloads use GameAreaOffsetY (24) as both the tile size and the
-			// tile-to-pixel factor.
-			PlotTileRaw(tile, x, y, 0, 0, GameAreaOffsetY, GameAreaOffsetY);
+			// The single-tile overloads use MapTileWidth and MapTileHeight (24) as both the tile
+			// size and the tile-to-pixel factor.
+			PlotTileRaw(tile, x, y, 0, 0, TileManager.MapTileWidth, TileManager.MapTileHeight);
 		}
 
 		/// <summary>
@@ -333,7 +332,7 @@ namespace Aqualibrium
 		/// <param name="y"></param>
 		public void PlotTile(int tile, int x, int y)
 		{
-			PlotTileRaw(tile, x * GameAreaOffsetY, y * GameAreaOffsetY);
+			PlotTileRaw(tile, x * TileManager.MapTileWidth, y * TileManager.MapTileHeight);
 		}
 
 		/// <summary>
@@ -355,12 +354,12 @@ namespace Aqualibrium
 		/// <param name="y"></param>
 		public void PlotEdge(TileManager.EdgeItem tile, int x, int y)
 		{
-			ColorWrapper tileWrapper = game.tileManager.GetEdgeColorWrapper(tile, out Rectangle sourceColorWrapper);
+			ColorWrapper tileWrapper = game.tileManager.GetEdgeColorWrapper(tile, out Rectangle sourceRectangle);
 			if (tileWrapper != null)
 			{
-				Rectangle destRectangle = new(x * GameAreaOffsetY, y * GameAreaOffsetY, GameAreaOffsetY, GameAreaOffsetY);
+				Rectangle destRectangle = new(x * TileManager.MapTileWidth, y * TileManager.MapTileHeight, TileManager.MapTileWidth, TileManager.MapTileHeight);
 
-				mainArea.Copy(tileWrapper, destRectangle, sourceColorWrapper);
+				mainArea.Copy(tileWrapper, destRectangle, sourceRectangle);
 			}
 		}
 
@@ -419,8 +418,8 @@ namespace Aqualibrium
 
 		public void ProcessPlayerTile(int x, int y)
 		{
-			int realX = x * GameAreaOffsetY;
-			int realY = y * GameAreaOffsetY;
+			int realX = x * TileManager.MapTileWidth;
+			int realY = y * TileManager.MapTileHeight;
 
 			TileManager.MapItem tile = (TileManager.MapItem)map[x, y];
 
@@ -430,71 +429,71 @@ namespace Aqualibrium
 				case TileManager.MapItem.StopperDown:
 				case TileManager.MapItem.StopperLeft:
 				case TileManager.MapItem.StopperRight:
-					map[x, y] = 0;
+					map[x, y] = (byte)TileManager.MapItem.Blank;
 					game.audioManager.PlaySound(AudioManager.Sound.CollectStopper, realX, realY);
-					score += 2;
+					score += MetalScore;
 					break;
 
 				case TileManager.MapItem.NewBlock:
-					map[x, y] = 0;
+					map[x, y] = (byte)TileManager.MapItem.Blank;
 					blockCount++;
 					game.audioManager.PlaySound(AudioManager.Sound.PickupBlock, realX, realY);
-					score += 2;
+					score += NewBlockScore;
 					break;
 
 				case TileManager.MapItem.PlayerGunOneShot:
-					map[x, y] = 0;
+					map[x, y] = (byte)TileManager.MapItem.Blank;
 					game.audioManager.PlaySound(AudioManager.Sound.PlayerPickupGun, realX, realY);
 					player.Gun = Player.GunType.OneShot;
-					score += 5;
+					score += GunPickupScore;
 					break;
 
 				case TileManager.MapItem.PlayerGunFastOneShot:
-					map[x, y] = 0;
+					map[x, y] = (byte)TileManager.MapItem.Blank;
 					game.audioManager.PlaySound(AudioManager.Sound.PlayerPickupGun, realX, realY);
 					player.Gun = Player.GunType.FastOneShot;
-					score += 5;
+					score += GunPickupScore;
 					break;
 
 				case TileManager.MapItem.PlayerGunShortSpray:
-					map[x, y] = 0;
+					map[x, y] = (byte)TileManager.MapItem.Blank;
 					game.audioManager.PlaySound(AudioManager.Sound.PlayerPickupGun, realX, realY);
 					player.Gun = Player.GunType.ShortSpray;
-					score += 5;
+					score += GunPickupScore;
 					break;
 
 				case TileManager.MapItem.PlayerGunSlowSpray:
-					map[x, y] = 0;
+					map[x, y] = (byte)TileManager.MapItem.Blank;
 					game.audioManager.PlaySound(AudioManager.Sound.PlayerPickupGun, realX, realY);
 					player.Gun = Player.GunType.SlowSpray;
-					score += 5;
+					score += GunPickupScore;
 					break;
 
 				case TileManager.MapItem.PlayerGunFastSpray:
-					map[x, y] = 0;
+					map[x, y] = (byte)TileManager.MapItem.Blank;
 					game.audioManager.PlaySound(AudioManager.Sound.PlayerPickupGun, realX, realY);
 					player.Gun = Player.GunType.FastSpray;
-					score += 5;
+					score += GunPickupScore;
 					break;
 
 				case TileManager.MapItem.Block:
-					map[x, y] = 0;
+					map[x, y] = (byte)TileManager.MapItem.Blank;
 					blockCount++;
 					game.audioManager.PlaySound(AudioManager.Sound.CollectBlock, realX, realY);
 					break;
 
 				case TileManager.MapItem.PlayerGunMegaSpray:
-					map[x, y] = 0;
+					map[x, y] = (byte)TileManager.MapItem.Blank;
 					game.audioManager.PlaySound(AudioManager.Sound.PlayerPickupGun, realX, realY);
 					player.Gun = Player.GunType.MegaSpray;
-					score += 5;
+					score += GunPickupScore;
 					break;
 
 				case TileManager.MapItem.PlayerGunUberSpray:
-					map[x, y] = 0;
+					map[x, y] = (byte)TileManager.MapItem.Blank;
 					game.audioManager.PlaySound(AudioManager.Sound.PlayerPickupGun, realX, realY);
 					player.Gun = Player.GunType.UberSpray;
-					score += 5;
+					score += GunPickupScore;
 					break;
 			}
 		}
@@ -560,8 +559,8 @@ namespace Aqualibrium
 			// Masking with the complement of the action bits leaves just the high barrier bit (0
 			// or 0x80).
 			int barrier = map[x, y] & ~action;
-			int realX = x * GameAreaOffsetY;
-			int realY = y * GameAreaOffsetY;
+			int realX = x * TileManager.MapTileWidth;
+			int realY = y * TileManager.MapTileHeight;
 
 			switch ((TileManager.MapItem)action)
 			{
@@ -594,7 +593,7 @@ namespace Aqualibrium
 					throw new Exception("Badness");
 			}
 
-			PlotTile((int)map[x, y], x, y);
+			PlotTile(map[x, y], x, y);
 		}
 
 		public void ProcessDroplet(Droplet droplet)
@@ -604,26 +603,26 @@ namespace Aqualibrium
 			// level liquid, so blue or yellow droplets never count on a green level.
 			if (droplet.Y + 2 == dropletDestructionY)
 			{
-				bool collided = false;
+				bool collected = false;
 				droplet.Dead = true;
 
 				if (droplet.X == DropletCollectionX)
 				{
 					if (liquidType == DropletType.Water && droplet.Type == DropletType.Water)
 					{
-						collided = true;
+						collected = true;
 					}
 					if (liquidType == DropletType.Acid && droplet.Type == DropletType.Acid)
 					{
-						collided = true;
+						collected = true;
 					}
 					if (liquidType == DropletType.Green && droplet.Type == DropletType.Green)
 					{
-						collided = true;
+						collected = true;
 					}
 				}
 
-				if (collided)
+				if (collected)
 				{
 					int prev = dropletsCollected;
 					int scorePer = 2;
@@ -690,12 +689,12 @@ namespace Aqualibrium
 				return false;
 			}
 
-			int realX = x * GameAreaOffsetY;
-			int realY = y * GameAreaOffsetY;
+			int realX = x * TileManager.MapTileWidth;
+			int realY = y * TileManager.MapTileHeight;
 
-			for (int j = realY; j < realY + GameAreaOffsetY; j++)
+			for (int j = realY; j < realY + TileManager.MapTileHeight; j++)
 			{
-				for (int i = realX; i < realX + GameAreaOffsetY; i++)
+				for (int i = realX; i < realX + TileManager.MapTileWidth; i++)
 				{
 					if (IsLiquidPixel(i, j, false))
 					{
@@ -814,15 +813,15 @@ namespace Aqualibrium
 
 		public bool CheckAboveSquareState(int x, int y, int rows)
 		{
-			int realX = x * GameAreaOffsetY;
-			int realY = y * GameAreaOffsetY;
+			int realX = x * TileManager.MapTileWidth;
+			int realY = y * TileManager.MapTileHeight;
 
 			// Samples every second row upward for rows pixels above the tile, at 8 px steps across
 			// its width. For example, rows = 8 checks y - 2, y - 4, y - 6 and y - 8 at x + 0, 8
 			// and 16. Every sample must be shade-0 liquid.
 			for (int j = realY - 2; j >= realY - rows; j -= 2)
 			{
-				for (int i = realX; i < realX + GameAreaOffsetY; i += 8)
+				for (int i = realX; i < realX + TileManager.MapTileWidth; i += 8)
 				{
 					if (!IsLiquidPixel(i, j, true))
 					{
@@ -854,7 +853,7 @@ namespace Aqualibrium
 		{
 			Texture2D visTexture = game.tileManager.GetMapTexture((int)TileManager.MapItem.Blank, out Rectangle sourceRectangle);
 			map[x, y] = (byte)TileManager.MapItem.Blank;
-			PlotTile((int)map[x, y], x, y);
+			PlotTile(map[x, y], x, y);
 		}
 
 		/// <summary>
@@ -874,13 +873,13 @@ namespace Aqualibrium
 			{
 				bool initiateHomingProtocol = i == y;
 				bool shouldEndOnHit = map[x, i + 1] != (int)TileManager.MapItem.PlungerBase;
-				motionSquares.Add(new MotionSquare(game, x * GameAreaOffsetY, i * GameAreaOffsetY, x * GameAreaOffsetY, i * GameAreaOffsetY, x * GameAreaOffsetY, (i + 1) * GameAreaOffsetY, false, shouldEndOnHit, false, initiateHomingProtocol, (TileManager.MapItem)map[x, i]));
+				motionSquares.Add(new MotionSquare(game, x * TileManager.MapTileWidth, i * TileManager.MapTileHeight, x * TileManager.MapTileWidth, i * TileManager.MapTileHeight, x * TileManager.MapTileWidth, (i + 1) * TileManager.MapTileHeight, false, shouldEndOnHit, false, initiateHomingProtocol, (TileManager.MapItem)map[x, i]));
 				i++;
 			}
 
 			// The top square is cleared and the next pole square, if any, becomes the new plunger
 			// top, so repeated sinks shorten the column one square at a time.
-			map[x, y] = 0;
+			map[x, y] = (byte)TileManager.MapItem.Blank;
 			if (map[x, y + 1] == (int)TileManager.MapItem.PlungerBase)
 			{
 				map[x, y + 1] = (int)TileManager.MapItem.PlungerTop;
@@ -894,7 +893,7 @@ namespace Aqualibrium
 			// The view can scroll down until the map bottom meets the viewport bottom. For
 			// example, 42 rows * 24 = 1008 px with a 544 px viewport gives minY = -464. maxY keeps
 			// the map top from moving below the screen top.
-			int minY = -map.GetLength(1) * GameAreaOffsetY + height;
+			int minY = -map.GetLength(1) * TileManager.MapTileHeight + height;
 			int maxY = MapOffsetY;
 
 			// Plot in the canonical way
@@ -939,7 +938,7 @@ namespace Aqualibrium
 				{
 					PlayerManager.PlayerLevelSet playerSet = game.playerManager.GetPlayerSetFromLevelSet(levelSet);
 
-					int differencesCompleted = 0;
+					int difficultiesCompleted = 0;
 					for (int k = 0; k < 3; k++)
 					{
 						int levelsCompleted = 0;
@@ -976,11 +975,11 @@ namespace Aqualibrium
 								game.awardmentManager.Add("Completed Game");
 								gameComplete = true;
 							}
-							differencesCompleted++;
+							difficultiesCompleted++;
 						}
 					}
 
-					if (differencesCompleted == 3)
+					if (difficultiesCompleted == 3)
 					{
 						if (!game.playerManager.Data.completeGameAllDifficulties.unlocked)
 						{
@@ -1125,7 +1124,7 @@ namespace Aqualibrium
 				map = (byte[,])levelData.Map.Clone();
 			}
 			dropletsToComplete = levelData.DropletsRequired;
-			dropletDestructionY = (map.GetLength(1) - 2) * GameAreaOffsetY;
+			dropletDestructionY = (map.GetLength(1) - 2) * TileManager.MapTileHeight;
 			dropletsCollected = 0;
 
 			// Time is kept in 100 ns ticks, 10,000,000 per second. A 60 s level allows 600,000,000
@@ -1208,15 +1207,14 @@ namespace Aqualibrium
 			mainTexRectangles = new Rectangle[2];
 			for (int i = 0; i < 2; i++)
 			{
-				mainTextures[i] = new Texture2D(game.GraphicsDevice, map.GetLength(0) * GameAreaOffsetY, 544, false, SurfaceFormat.Color);
+				mainTextures[i] = new Texture2D(game.GraphicsDevice, map.GetLength(0) * TileManager.MapTileWidth, 544, false, SurfaceFormat.Color);
 			}
 
-			mainArea = new ColorWrapper(map.GetLength(0) * GameAreaOffsetY, map.GetLength(1) * GameAreaOffsetY);
+			mainArea = new ColorWrapper(map.GetLength(0) * TileManager.MapTileWidth, map.GetLength(1) * TileManager.MapTileHeight);
 
 			for (int i = 0; i < 2; i++)
 			{
-				int res = divisionHeight * i;
-				mainTexRectangles[i] = new Rectangle(0, res, mainArea.Width, divisionHeight);
+				mainTexRectangles[i] = new Rectangle(0, divisionHeight * i, mainArea.Width, divisionHeight);
 			}
 
 			long UpdateStartupTexturesTime = Environment.TickCount - initTime;
@@ -1249,45 +1247,45 @@ namespace Aqualibrium
 		{
 			long initTime = Environment.TickCount;
 
-			int mapHeight = map.GetLength(1) * GameAreaOffsetY;
-			int mapWidth = map.GetLength(0) * GameAreaOffsetY;
+			int mapHeight = map.GetLength(1) * TileManager.MapTileHeight;
+			int mapWidth = map.GetLength(0) * TileManager.MapTileWidth;
 
 			Color topColor = levelData.GetWallColour(11);
 			Color bottomColor = levelData.GetWallColour(0);
 
-			Rectangle topRectangle = new(0, 0, mapWidth, 2);
-			Rectangle bottomRectangle = new(0, 0, mapWidth, 2);
+			Rectangle destRectangle = new(0, 0, mapWidth, 2);
+			Rectangle sourceRectangle = new(0, 0, mapWidth, 2);
 
 			Color[] lerpColors = new Color[64];
 
-			Color[] c = new Color[mapWidth * 2];
-			ColorWrapper d = new ColorWrapper(c, mapWidth, 2);
+			Color[] rowColors = new Color[mapWidth * 2];
+			ColorWrapper rowWrapper = new ColorWrapper(rowColors, mapWidth, 2);
 
 			// Fills the backdrop two rows at a time with a vertical blend between two wall
 			// colours. Each 2 x 2 block picks one of 64 variants offset by (j - 50) / 1000, which
 			// is -0.05 to +0.013 around the row's blend position.
 			for (int i = 0; i < mapHeight; i += 2)
 			{
-				float lerpPos = (float)i / (float)mapHeight;
-				topRectangle.Y = i;
+				float lerpPos = (float)i / mapHeight;
+				destRectangle.Y = i;
 
 				// Gradually lerp extract colours
 				for (int j = 0; j < 64; j++)
 				{
-					lerpColors[j] = Color.Lerp(topColor, bottomColor, lerpPos + (float)((j - StatusBoxInitialHeight) / 1000.0));
+					lerpColors[j] = Color.Lerp(topColor, bottomColor, lerpPos + (float)((j - 50) / 1000.0));
 				}
 
 				// Pull up extracted zone colour
 				for (int j = 0; j < mapWidth; j += 2)
 				{
 					Color lerpCol = lerpColors[game.random.Next(64)];
-					c[j] = lerpCol;
-					c[j + 1] = lerpCol;
-					c[mapWidth + j] = lerpCol;
-					c[mapWidth + j + 1] = lerpCol;
+					rowColors[j] = lerpCol;
+					rowColors[j + 1] = lerpCol;
+					rowColors[mapWidth + j] = lerpCol;
+					rowColors[mapWidth + j + 1] = lerpCol;
 				}
 
-				mainArea.Copy(d, topRectangle, bottomRectangle, false);
+				mainArea.Copy(rowWrapper, destRectangle, sourceRectangle, false);
 			}
 
 			long UpdateStartupLerpTime = Environment.TickCount - initTime;
@@ -1313,10 +1311,10 @@ namespace Aqualibrium
 					AlienLauncher alienLauncher = null;
 
 					int tile = map[i, j];
-					int tile2 = tile & 0x7F;
+					int baseTile = tile & 0x7F;
 
 					// Inspect special regions
-					if ((tile & 0x80) == 0 || tile2 == 0x17 || tile2 == 0x20 /* Aliens can't walk through doors, so make them walk through the rock instead */)
+					if ((tile & 0x80) == 0 || baseTile == (int)TileManager.MapItem.PlayerMesh || baseTile == (int)TileManager.MapItem.AlienMesh /* Aliens can't walk through doors, so make them walk through the rock instead */)
 					{
 						// Plot a blank tile where we know we can definitely move
 						PlotTile(TileManager.MapItem.Blank, i, j);
@@ -1436,7 +1434,7 @@ namespace Aqualibrium
 					}
 
 					// Process active tiles (doors shouldn't count)
-					switch (tile2)
+					switch (baseTile)
 					{
 						case (int)TileManager.MapItem.GenericTapLeft:
 							tap = new Tap(game, tapType, i - 1, j);
@@ -1536,12 +1534,12 @@ namespace Aqualibrium
 				}
 			}
 
-			Rectangle sourceColorWrapper = new();
-			ColorWrapper tileWrapper = game.tileManager.GetCollectorColorWrapper(liquidType, out sourceColorWrapper);
+			Rectangle sourceRectangle = new();
+			ColorWrapper tileWrapper = game.tileManager.GetCollectorColorWrapper(liquidType, out sourceRectangle);
 			// The collector is centred on the level's own map width, not the clamped width, and
 			// sits 48 px above the bottom of the play area.
-			Rectangle destRectangle = new(levelData.Map.GetLength(0) * GameAreaOffsetY / 2 - sourceColorWrapper.Width / 2, mainArea.Height - sourceColorWrapper.Height - 48, sourceColorWrapper.Width, sourceColorWrapper.Height);
-			mainArea.Copy(tileWrapper, destRectangle, sourceColorWrapper);
+			Rectangle destRectangle = new(levelData.Map.GetLength(0) * TileManager.MapTileWidth / 2 - sourceRectangle.Width / 2, mainArea.Height - sourceRectangle.Height - 48, sourceRectangle.Width, sourceRectangle.Height);
+			mainArea.Copy(tileWrapper, destRectangle, sourceRectangle);
 
 			long UpdateStartupMapRenderTime = Environment.TickCount - initTime;
 		}
@@ -1885,8 +1883,8 @@ namespace Aqualibrium
 		/// </summary>
 		private int GetUpperDropletX(int x)
 		{
-			int upper = x + GameAreaOffsetY;
-			upper -= (x + GameAreaOffsetY) % 8;
+			int upper = x + TileManager.MapTileWidth;
+			upper -= (x + TileManager.MapTileWidth) % 8;
 			return upper;
 		}
 
@@ -1910,14 +1908,14 @@ namespace Aqualibrium
 					return true;
 				}
 
-				game.gameEngine.CheckDropletWord(i, y + GameAreaOffsetY, out found);
+				game.gameEngine.CheckDropletWord(i, y + TileManager.MapTileHeight, out found);
 				if (found == type)
 				{
 					return true;
 				}
 			}
 
-			for (int i = y; i < y + GameAreaOffsetY; i += 2)
+			for (int i = y; i < y + TileManager.MapTileHeight; i += 2)
 			{
 				DropletType found;
 				game.gameEngine.CheckDropletWord(lowerX, i, out found);
@@ -1943,21 +1941,21 @@ namespace Aqualibrium
 		/// </summary>
 		private void ReplotGameAreaTileHelper(bool postUpdate, int rawX, int rawY, int rawOldX, int rawOldY)
 		{
-			int x = rawX / GameAreaOffsetY;
-			int y = rawY / GameAreaOffsetY;
+			int x = rawX / TileManager.MapTileWidth;
+			int y = rawY / TileManager.MapTileHeight;
 
-			int oldX = rawOldX / GameAreaOffsetY;
-			int oldY = rawOldY / GameAreaOffsetY;
+			int oldX = rawOldX / TileManager.MapTileWidth;
+			int oldY = rawOldY / TileManager.MapTileHeight;
 
 			if (rawOldX != rawX || rawOldY != rawY)
 			{
 				ReplotGameAreaTile(oldX, oldY, postUpdate);
 
-				if (rawOldX % GameAreaOffsetY != 0)
+				if (rawOldX % TileManager.MapTileWidth != 0)
 				{
 					ReplotGameAreaTile(oldX + 1, oldY, postUpdate);
 				}
-				if (rawOldY % GameAreaOffsetY != 0)
+				if (rawOldY % TileManager.MapTileHeight != 0)
 				{
 					ReplotGameAreaTile(oldX, oldY + 1, postUpdate);
 				}
@@ -1965,11 +1963,11 @@ namespace Aqualibrium
 
 			ReplotGameAreaTile(x, y, postUpdate);
 
-			if (rawX % GameAreaOffsetY != 0)
+			if (rawX % TileManager.MapTileWidth != 0)
 			{
 				ReplotGameAreaTile(x + 1, y, postUpdate);
 			}
-			if (rawY % GameAreaOffsetY != 0)
+			if (rawY % TileManager.MapTileHeight != 0)
 			{
 				ReplotGameAreaTile(x, y + 1, postUpdate);
 			}
@@ -2036,8 +2034,8 @@ namespace Aqualibrium
 						// Highlight centres are tile * 24 + 12, moved 2 px up and left. The black
 						// copies at +2 act as a drop shadow, and WipeHighlight recomputes both
 						// positions to find them.
-						x = (int)((thistut.x * 24) + 12 - 2);
-						y = (int)((thistut.y * 24) + 12 - 2);
+						x = (int)((thistut.x * TileManager.MapTileWidth) + 12 - 2);
+						y = (int)((thistut.y * TileManager.MapTileHeight) + 12 - 2);
 
 						x2 = x + 2;
 						y2 = y + 2;
@@ -2056,8 +2054,8 @@ namespace Aqualibrium
 						break;
 
 					case Tutorial.Type.WipeHighlight:
-						x = (int)((thistut.x * 24) + 12 - 2);
-						y = (int)((thistut.y * 24) + 12 - 2);
+						x = (int)((thistut.x * TileManager.MapTileWidth) + 12 - 2);
+						y = (int)((thistut.y * TileManager.MapTileHeight) + 12 - 2);
 
 						x2 = x + 2;
 						y2 = y + 2;
@@ -2107,7 +2105,7 @@ namespace Aqualibrium
 						break;
 
 					case Tutorial.Type.WaitForPlayer:
-						if (player.X / GameAreaOffsetY == thistut.x && player.Y / GameAreaOffsetY == thistut.y)
+						if (player.X / TileManager.MapTileWidth == thistut.x && player.Y / TileManager.MapTileHeight == thistut.y)
 						{
 							tutorialStep++;
 						}
@@ -2231,7 +2229,7 @@ namespace Aqualibrium
 							double seconds = timeElapsed / 10000000.0;
 							// Only points earned on this level count, because levelStartScore is
 							// captured at startup and restored on restart.
-							int prevScore = score - levelStartScore;
+							int levelScore = score - levelStartScore;
 
 							LevelStatistics stats = LevelSet.Statistics[(int)Difficulty][Level];
 							PlayerManager.PlayerLevelSet levelSet = game.playerManager.GetPlayerSetFromLevelSet(LevelSet);
@@ -2288,7 +2286,7 @@ namespace Aqualibrium
 							stats.success++;
 							statusBoxHeight = StatusBoxInitialHeight + (int)(offset * 38);
 							timeAward = game.GetAwardFromTime(Level, seconds);
-							scoreAward = game.GetAwardFromScore(Level, prevScore);
+							scoreAward = game.GetAwardFromScore(Level, levelScore);
 
 							// Stored best time and score only improve. The highscore tables still
 							// receive every result.
@@ -2297,9 +2295,9 @@ namespace Aqualibrium
 								levelSet.difficulties[(int)Difficulty].levels[Level].time = seconds;
 							}
 							
-							if (prevScore > recordScore)
+							if (levelScore > recordScore)
 							{
-								levelSet.difficulties[(int)Difficulty].levels[Level].score = prevScore;
+								levelSet.difficulties[(int)Difficulty].levels[Level].score = levelScore;
 							}
 
 							levelSet.difficulties[(int)Difficulty].levels[Level].state = PlayerManager.PlayerLevelState.Complete;
@@ -2330,7 +2328,7 @@ namespace Aqualibrium
 								}
 							}
 
-							game.highscoreManager.AddScore(LevelSet, Difficulty, Level, prevScore);
+							game.highscoreManager.AddScore(LevelSet, Difficulty, Level, levelScore);
 							game.highscoreManager.AddTime(LevelSet, Difficulty, Level, seconds);
 
 							if (LevelSet.Name == "Orcna" && LevelSet.Developer == "Velnolio")
@@ -2368,7 +2366,7 @@ namespace Aqualibrium
 						}
 						else
 						{
-							statusBoxHeight = StatusBoxInitialHeight + (int)(6 * 38);
+							statusBoxHeight = StatusBoxInitialHeight + 6 * 38;
 						}
 
 						SaveAllData();
@@ -2377,7 +2375,7 @@ namespace Aqualibrium
 					else if (timeElapsed >= timeAllowed)
 					{
 						/* Lost the level */
-						statusBoxHeight = StatusBoxInitialHeight + (int)(5 * 38);
+						statusBoxHeight = StatusBoxInitialHeight + 5 * 38;
 						state = State.TimeUp;
 						SaveAllData();
 					}
@@ -2439,9 +2437,9 @@ namespace Aqualibrium
 					CalculatePlotPosition();
 
 					// Draw interesting droplets
-					foreach (Droplet bubble in dirtyDroplets)
+					foreach (Droplet droplet in dirtyDroplets)
 					{
-						bubble.Draw(gameTime);
+						droplet.Draw(gameTime);
 					}
 
 					// limit is fixed before the loop, so droplets added during this pass (for
@@ -2450,9 +2448,9 @@ namespace Aqualibrium
 					int limit = droplets.Count;
 					for (int i = 0; i < limit; i++)
 					{
-						Droplet bubble = droplets[i];
+						Droplet droplet = droplets[i];
 
-						if (bubble.Update(gameTime))
+						if (droplet.Update(gameTime))
 						{
 							droplets.RemoveAt(i);
 							i--;
@@ -2463,11 +2461,11 @@ namespace Aqualibrium
 					limit = pinkTiles.Count;
 					for (int i = 0; i < limit; i++)
 					{
-						PinkTile bubble = pinkTiles[i];
+						PinkTile pinkTile = pinkTiles[i];
 
-						bubble.Update(gameTime);
+						pinkTile.Update(gameTime);
 
-						if (bubble.Dead)
+						if (pinkTile.Dead)
 						{
 							pinkTiles.RemoveAt(i);
 							i--;
@@ -2478,11 +2476,11 @@ namespace Aqualibrium
 					limit = plungers.Count;
 					for (int i = 0; i < limit; i++)
 					{
-						Plunger bubble = plungers[i];
+						Plunger plunger = plungers[i];
 
-						bubble.Update(gameTime);
+						plunger.Update(gameTime);
 
-						if (bubble.Dead)
+						if (plunger.Dead)
 						{
 							plungers.RemoveAt(i);
 							i--;
@@ -2493,11 +2491,11 @@ namespace Aqualibrium
 					limit = motionSquares.Count;
 					for (int i = 0; i < limit; i++)
 					{
-						MotionSquare bubble = motionSquares[i];
+						MotionSquare motionSquare = motionSquares[i];
 
-						bubble.Update(gameTime);
+						motionSquare.Update(gameTime);
 
-						if (bubble.Dead)
+						if (motionSquare.Dead)
 						{
 							motionSquares.RemoveAt(i);
 							i--;
@@ -2508,10 +2506,10 @@ namespace Aqualibrium
 					limit = particles.Count;
 					for (int i = 0; i < limit; i++)
 					{
-						Particle bubble = particles[i];
-						bubble.Update(gameTime);
+						Particle particle = particles[i];
+						particle.Update(gameTime);
 
-						if (bubble.Dead)
+						if (particle.Dead)
 						{
 							particles.RemoveAt(i);
 							i--;
@@ -2676,7 +2674,7 @@ namespace Aqualibrium
 					// fifth level.
 					if (Level == 5 && GameMain.IsTrialMode)
 					{
-						statusBoxHeight = StatusBoxInitialHeight + (int)(7 * 38);
+						statusBoxHeight = StatusBoxInitialHeight + 7 * 38;
 						state = State.Purchase;
 						return;
 					}
@@ -2782,7 +2780,7 @@ namespace Aqualibrium
 						if (levelSetRequest.Progress == StorageManagerRequest.RequestProgress.NoStorageDevice ||
 							playerSaveRequest.Progress == StorageManagerRequest.RequestProgress.NoStorageDevice)
 						{
-							int newHeight = StatusBoxInitialHeight + (int)(8 * 38);
+							int newHeight = StatusBoxInitialHeight + 8 * 38;
 							
 							if (newHeight != statusBoxHeight)
 							{
@@ -2878,7 +2876,7 @@ namespace Aqualibrium
 			DrawStatusBox(gametime);
 
 			double seconds = timeElapsed / 10000000.0;
-			int prevScore = score - levelStartScore;
+			int levelScore = score - levelStartScore;
 
 			GetStatusBoxTextOffset(out int textX, out int textY);
 
@@ -2901,10 +2899,10 @@ namespace Aqualibrium
 				textY += 19;
 
 				game.textRenderer.DrawBigText(new Color(68, 136, 68), textX, textY, "Level score");
-				game.textRenderer.DrawBigText(game.GetColorFromAward(scoreAward), textX + StatusBoxWidth - 144, textY, "" + prevScore);
+				game.textRenderer.DrawBigText(game.GetColorFromAward(scoreAward), textX + StatusBoxWidth - 144, textY, "" + levelScore);
 				textY += 38;
 
-				if (prevScore > scoreRecord)
+				if (levelScore > scoreRecord)
 				{
 					game.textRenderer.DrawBigText(game.GoldColor, textX, textY, "New record local score!");
 				}
@@ -2916,7 +2914,7 @@ namespace Aqualibrium
 				if (game.GetOnlineGamertag() != null)
 				{
 					textY += 38;
-					if (prevScore > scoreOnlineRecord)
+					if (levelScore > scoreOnlineRecord)
 					{
 						game.textRenderer.DrawBigText(game.GoldColor, textX, textY, "New record online score!");
 					}
@@ -3076,7 +3074,7 @@ namespace Aqualibrium
             int statusLiquidLevel = dropletsCollected * StatusLiquidHeight / dropletsToComplete / 2 * 2;
 
             spriteBatch.Draw(tex,
-                             new Rectangle(StatusLiquidX, StatusLiquidBarY + 160 - statusLiquidLevel + 2, rec.Width, statusLiquidLevel),
+                             new Rectangle(StatusLiquidX, StatusLiquidBarY + StatusLiquidHeight - statusLiquidLevel + 2, rec.Width, statusLiquidLevel),
                              rec,
                              Color.White);
 
@@ -3086,19 +3084,19 @@ namespace Aqualibrium
             if (levelPreviouslyCompleted)
             {
                 //Draw Bronze marker
-                int bronzeY = (int)(levelData.Awards[(int)Difficulty].times[1] * 10000000.0 * 162 / timeAllowed / 2) * 2;
+                int bronzeY = (int)(levelData.Awards[(int)Difficulty].times[1] * 10000000.0 * StatusTimeHeight / timeAllowed / 2) * 2;
                 spriteBatch.Draw(tex,
                     new Rectangle(StatusTimeX, StatusTimeY - bronzeY + 2, rec.Width, 2),
                     rec, game.BronzeColor);
 
                 //Draw Silver marker
-                int silverY = (int)(levelData.Awards[(int)Difficulty].times[2] * 10000000.0 * 162 / timeAllowed / 2) * 2;
+                int silverY = (int)(levelData.Awards[(int)Difficulty].times[2] * 10000000.0 * StatusTimeHeight / timeAllowed / 2) * 2;
                 spriteBatch.Draw(tex,
                     new Rectangle(StatusTimeX, StatusTimeY - silverY + 2, rec.Width, 2),
                     rec, game.SilverColor);
 
                 //Draw Gold marker
-                int goldY = (int)(levelData.Awards[(int)Difficulty].times[3] * 10000000.0 * 162 / timeAllowed / 2) * 2;
+                int goldY = (int)(levelData.Awards[(int)Difficulty].times[3] * 10000000.0 * StatusTimeHeight / timeAllowed / 2) * 2;
                 spriteBatch.Draw(tex,
                     new Rectangle(StatusTimeX, StatusTimeY - goldY + 2, rec.Width, 2),
                     rec, game.GoldColor);
@@ -3106,7 +3104,7 @@ namespace Aqualibrium
 
 			// The time bar fills 162 px at timeAllowed and is rounded down to even. Half the
 			// allowed time gives 81, which draws as 80 px.
-			int timeY = (int)(timeElapsed * 162 / timeAllowed / 2) * 2;
+			int timeY = (int)(timeElapsed * StatusTimeHeight / timeAllowed / 2) * 2;
 
 			spriteBatch.Draw(tex, new Rectangle(StatusTimeX, StatusTimeY - timeY + 2, rec.Width, timeY), rec, new Color(189, 49, 49));
 
@@ -3165,7 +3163,7 @@ namespace Aqualibrium
 				}
 				if (newTutorialBoxY == -1)
 				{
-					if (player.Y < map.GetLength(1) * GameAreaOffsetY / 2)
+					if (player.Y < map.GetLength(1) * TileManager.MapTileHeight / 2)
 					{
 						newTutorialBoxY = 526 - tutorialBoxHeight;
 					}
