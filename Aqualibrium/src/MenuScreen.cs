@@ -567,8 +567,8 @@ namespace Aqualibrium
                     game.audioManager.ResumeTune();
                 }
                 // 544 is the screen height, so the credits start just below the bottom edge.
-                gamecompleteY = 544;
-				gamecompleteendY = 544;
+                gamecompleteY = GameMain.BackBufferHeight;
+				gamecompleteendY = GameMain.BackBufferHeight;
                 break;
             case MenuState.OtherGames:
                 menuState = MenuState.OtherGames;
@@ -593,7 +593,7 @@ namespace Aqualibrium
 			{
 				highscoreScore = new Highscore();
 				highscoreScore.name = null;
-				highscoreScore.score = 0;
+				highscoreScore.score = GameMain.DefaultScore;
 			}
 
 			if (highscoreSet.tables[levelPosition].timeHighscores.Count > 0)
@@ -602,7 +602,7 @@ namespace Aqualibrium
 			{
 				highscoreTime = new Highscore();
 				highscoreTime.name = null;
-				highscoreTime.time = 1000;
+				highscoreTime.time = GameMain.DefaultTime;
 			}
 
 			if (highscoreSet.tables[levelPosition].scoreOnlineHighscores.Count > 0)
@@ -611,7 +611,7 @@ namespace Aqualibrium
 			{
 				onlineHighscoreScore = new Highscore();
 				onlineHighscoreScore.name = null;
-				onlineHighscoreScore.score = 0;
+				onlineHighscoreScore.score = GameMain.DefaultScore;
 			}
 
 			if (highscoreSet.tables[levelPosition].timeOnlineHighscores.Count > 0)
@@ -620,7 +620,7 @@ namespace Aqualibrium
 			{
 				onlineHighscoreTime = new Highscore();
 				onlineHighscoreTime.name = null;
-				onlineHighscoreTime.time = 1000;
+				onlineHighscoreTime.time = GameMain.DefaultTime;
 			}
 
             PlayerManager.PlayerLevelSet  levelSet = game.playerManager.GetPlayerSetFromLevelSet(game.gameEngine.LevelSet);
@@ -697,7 +697,7 @@ namespace Aqualibrium
 						menuPosition++;
                         if ((menuPosition == MenuPosition.BuyFullGame) && (!GameMain.IsTrialMode))
                             menuPosition++;
-						if ((int)menuPosition > (int)MenuPosition.Credits)
+						if (menuPosition > MenuPosition.Credits)
 							menuPosition = MenuPosition.PlayGame;
 						break;
 				}
@@ -924,11 +924,11 @@ namespace Aqualibrium
         {
             // check for controller 1 pressing start to enable
 
-			GamePadState[] controller1State = new GamePadState[4];
-			controller1State[0] = GamePad.GetState(PlayerIndex.One);
-			controller1State[1] = GamePad.GetState(PlayerIndex.Two);
-			controller1State[2] = GamePad.GetState(PlayerIndex.Three);
-			controller1State[3] = GamePad.GetState(PlayerIndex.Four);
+			GamePadState[] padStates = new GamePadState[4];
+			padStates[0] = GamePad.GetState(PlayerIndex.One);
+			padStates[1] = GamePad.GetState(PlayerIndex.Two);
+			padStates[2] = GamePad.GetState(PlayerIndex.Three);
+			padStates[3] = GamePad.GetState(PlayerIndex.Four);
 
 			if (Keyboard.GetState().IsKeyDown(Keys.Enter))
 			{
@@ -940,14 +940,14 @@ namespace Aqualibrium
 
 			for (int i = 0;i < 4;i++)
 			{
-            if ((game.buttonMeaning == GamePadButtonMeaning.CircleIsEnter && controller1State[i].IsButtonDown(Buttons.A)) ||
-                (game.buttonMeaning == GamePadButtonMeaning.CrossIsEnter && controller1State[i].IsButtonDown(Buttons.B)) ||
-				(controller1State[i].IsButtonDown(Buttons.Start)) ||
-				(controller1State[i].IsButtonDown(Buttons.X)))
+            if ((game.buttonMeaning == GamePadButtonMeaning.CircleIsEnter && padStates[i].IsButtonDown(Buttons.A)) ||
+                (game.buttonMeaning == GamePadButtonMeaning.CrossIsEnter && padStates[i].IsButtonDown(Buttons.B)) ||
+				(padStates[i].IsButtonDown(Buttons.Start)) ||
+				(padStates[i].IsButtonDown(Buttons.X)))
             {
 				// X forces name entry even when a name is already saved.
 				if ((game.playerManager.Data.name == null) ||
-					(controller1State[i].IsButtonDown(Buttons.X)))
+					(padStates[i].IsButtonDown(Buttons.X)))
 				{
 	                // then change to ready
 	                SetMenuState(MenuState.ChooseName);
@@ -1134,7 +1134,7 @@ namespace Aqualibrium
 					{
                         // Spinner centre, 24 px left of the centred loading text. The black copy
                         // is offset (-2, +2) as a drop shadow.
-                        int x = (960 - loadingTextWidth) / 2 - 24, y = 282;
+                        int x = (GameMain.BackBufferWidth - loadingTextWidth) / 2 - 24, y = 282;
                         int rx = x - 2, ry = y + 2;
 
                         particles.Add(new IndicatorParticle(game, rx, ry, 0, 12, Particle.Type.LargeDot, Color.Black));
@@ -1654,7 +1654,7 @@ namespace Aqualibrium
 
 			// Once the last line has scrolled above the top, the credits restart from the bottom.
 			if (gamecompleteendY < -38)
-				gamecompleteY = 544;
+				gamecompleteY = GameMain.BackBufferHeight;
 			else
 				gamecompleteY -= 1;
         }
@@ -1861,7 +1861,7 @@ namespace Aqualibrium
 			foreach (Particle p in particles)
 				p.Draw(gameTime, spriteBatch, 0, 0);
 
-            game.textRenderer.DrawText(Color.LightGreen, (960 - loadingTextWidth) / 2, 272, "Loading... Please wait ( " + percentLoaded + "% )", TextRenderer.Alignment.Left, alphaFade);
+            game.textRenderer.DrawText(Color.LightGreen, (GameMain.BackBufferWidth - loadingTextWidth) / 2, 272, "Loading... Please wait ( " + percentLoaded + "% )", TextRenderer.Alignment.Left, alphaFade);
 
             spriteBatch.End();
         }
@@ -1887,7 +1887,7 @@ namespace Aqualibrium
 
             int x = 432, y = 120;
 
-			game.textRenderer.DrawText((int)menuPosition == (int)MenuPosition.PlayGame ? SelectedColor : DefaultColor, x, y, "Play Game", alphaFade);
+			game.textRenderer.DrawText(menuPosition == MenuPosition.PlayGame ? SelectedColor : DefaultColor, x, y, "Play Game", alphaFade);
 
 			y += 40;
 			game.textRenderer.DrawText(menuPosition == MenuPosition.Awardments ? SelectedColor : DefaultColor, x, y, "Awardments", alphaFade);
@@ -1920,7 +1920,7 @@ namespace Aqualibrium
 		private void DrawPlayGameChooseSet(GameTime gameTime)
 		{
             SpriteBatch spriteBatch = game.spriteBatch;
-			int arrayStart = 0;
+			int slot = 0;
 
 			DrawDefaultBackground(gameTime);
             DrawDefaultTitle(gameTime);
@@ -1935,20 +1935,20 @@ namespace Aqualibrium
 
 			game.textRenderer.DrawText(TitleTextColor, 480, TitleTextY, "Choose Mission", TextRenderer.Alignment.Centre, alphaFade);
 			y += 40;
-			game.textRenderer.DrawText(setPosition == arrayStart ? SelectedColor : DefaultColor, x, y, "Tutorial", alphaFade);
-			arrayStart++;
+			game.textRenderer.DrawText(setPosition == slot ? SelectedColor : DefaultColor, x, y, "Tutorial", alphaFade);
+			slot++;
 			y += 40;
 
 			foreach (LevelSet set in game.LevelSets)
 			{
-				game.textRenderer.DrawText(setPosition == arrayStart ? SelectedColor : DefaultColor, x, y, set.Name + " (Easy)", alphaFade);
-				arrayStart++;
+				game.textRenderer.DrawText(setPosition == slot ? SelectedColor : DefaultColor, x, y, set.Name + " (Easy)", alphaFade);
+				slot++;
 				y += 40;
-				game.textRenderer.DrawText(setPosition == arrayStart ? SelectedColor : DefaultColor, x, y, set.Name + " (Normal)", alphaFade);
-				arrayStart++;
+				game.textRenderer.DrawText(setPosition == slot ? SelectedColor : DefaultColor, x, y, set.Name + " (Normal)", alphaFade);
+				slot++;
 				y += 40;
-				game.textRenderer.DrawText(setPosition == arrayStart ? SelectedColor : DefaultColor, x, y, set.Name + " (Hard)", alphaFade);
-				arrayStart++;
+				game.textRenderer.DrawText(setPosition == slot ? SelectedColor : DefaultColor, x, y, set.Name + " (Hard)", alphaFade);
+				slot++;
 				y += 40;
 			}
 
@@ -2280,23 +2280,23 @@ namespace Aqualibrium
 			y += 40;
 
 			game.textRenderer.DrawText(Color.LightGreen, x, y, "Get 40 gold medals", alphaFade);
-			WriteStatus(x2, y, game.playerManager.Data.fortyGoldMedals.number, 40);
+			WriteStatus(x2, y, game.playerManager.Data.fortyGoldMedals.number, GameMain.NumberOfInitialGoldMedals);
 			y += 40;
 
 			game.textRenderer.DrawText(Color.LightGreen, x, y, "Complete the game on all difficulties", alphaFade);
 			WriteStatus(x2, y, game.playerManager.Data.completeGameAllDifficulties.unlocked);
 			y += 40;
 
-			game.textRenderer.DrawText(Color.LightGreen, x, y, "Kill " + 500 + " aliens", alphaFade);
-			WriteStatus(x2, y, game.playerManager.Data.killLotsAliens.number, 500);
+			game.textRenderer.DrawText(Color.LightGreen, x, y, "Kill " + GameMain.NumberOfAliensToKill + " aliens", alphaFade);
+			WriteStatus(x2, y, game.playerManager.Data.killLotsAliens.number, GameMain.NumberOfAliensToKill);
 			y += 40;
 
-			game.textRenderer.DrawText(Color.LightGreen, x, y, "Collect " + 500000 + " droplets", alphaFade);
-			WriteStatus(x2, y, game.playerManager.Data.collectLotsDroplets.number, 500000);
+			game.textRenderer.DrawText(Color.LightGreen, x, y, "Collect " + GameMain.NumberOfDropletsToCollect + " droplets", alphaFade);
+			WriteStatus(x2, y, game.playerManager.Data.collectLotsDroplets.number, GameMain.NumberOfDropletsToCollect);
 			y += 40;
 
 			game.textRenderer.DrawText(Color.LightGreen, x, y, "Get all gold medals", alphaFade);
-			WriteStatus(x2, y, game.playerManager.Data.allGoldMedals.number, 240);
+			WriteStatus(x2, y, game.playerManager.Data.allGoldMedals.number, GameMain.NumberOfAllGoldMedals);
 
             spriteBatch.End();
         }
@@ -2606,7 +2606,7 @@ namespace Aqualibrium
 			// The completion image is drawn at double size, centred and bottom-aligned, and it
 			// fades. The title image fills the screen at full alpha.
 			if (background == gamecomplete)
-				spriteBatch.Draw(background, new Rectangle((960 - background.Width * 2) / 2, 544 - background.Height * 2, background.Width * 2, background.Height * 2), Color.White * alphaFade);
+				spriteBatch.Draw(background, new Rectangle((GameMain.BackBufferWidth - background.Width * 2) / 2, GameMain.BackBufferHeight - background.Height * 2, background.Width * 2, background.Height * 2), Color.White * alphaFade);
 			else
 				spriteBatch.Draw(background, new Rectangle(0, 0, background.Width * 2, background.Height * 2), Color.White);
 
@@ -2649,7 +2649,7 @@ namespace Aqualibrium
 
 					// Drawing stops past the bottom edge. gamecompleteendY then marks where
 					// drawing ended, not the true end of the text.
-					if (y > 544)
+					if (y > GameMain.BackBufferHeight)
 						break;
 				}
             }
@@ -2720,8 +2720,8 @@ namespace Aqualibrium
 			
 			spriteBatch.Begin();
 			
-	        spriteBatch.Draw(aqualogo, new Vector2((960 - aqualogo.Width) / 2 - 2, TitleLogoY + 4), Color.Black * alpha);
-			spriteBatch.Draw(aqualogo, new Vector2((960 - aqualogo.Width) / 2, TitleLogoY), Color.White * alpha);
+	        spriteBatch.Draw(aqualogo, new Vector2((GameMain.BackBufferWidth - aqualogo.Width) / 2 - 2, TitleLogoY + 4), Color.Black * alpha);
+			spriteBatch.Draw(aqualogo, new Vector2((GameMain.BackBufferWidth - aqualogo.Width) / 2, TitleLogoY), Color.White * alpha);
 
             spriteBatch.End();
         }
