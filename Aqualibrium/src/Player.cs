@@ -304,7 +304,7 @@ namespace Aqualibrium
             Rectangle sourceRect;
             // Erases by copying map tile 0 over the old sprite rectangle. Anything else drawn
             // under the sprite there is lost too.
-            ColorWrapper wrap = game.tileManager.GetMapColorWrapper(0, out sourceRect);
+            ColorWrapper wrap = game.tileManager.GetMapColorWrapper((int)TileManager.MapItem.Blank, out sourceRect);
             game.gameEngine.MainArea.Copy(wrap, rect, sourceRect);
 
             // If the player is inside acid, kill it
@@ -319,7 +319,7 @@ namespace Aqualibrium
                 case DeadState.NotDead:
                     // Random flicker of the jetpack position
                     int jitter = game.random.Next(4) * 2;
-                    double xa = (game.random.Next(500) - 250) / 1000.0;
+                    double velX = (game.random.Next(500) - 250) / 1000.0;
 
                     // Pick a jetpack particle color
                     Color color;
@@ -358,7 +358,7 @@ namespace Aqualibrium
                             game.gameEngine.ProcessPlayerTile(x / 24, y / 24);
                             nx = x + 24 + 2;
                             ny = y + 24 - 4 - jitter;
-                            xa = 0.25;
+                            velX = 0.25;
                             break;
                         case Direction.Right:
                             x += playerSpeedX;
@@ -369,7 +369,7 @@ namespace Aqualibrium
                                 game.gameEngine.ProcessPlayerTile(x / 24 + 1, y / 24);
                             nx = x - 2;
                             ny = y + 24 - 4 - jitter;
-                            xa = -0.25;
+                            velX = -0.25;
                             break;
                         case Direction.Up:
                             // playerSpeedY is negative when moving up.
@@ -401,7 +401,7 @@ namespace Aqualibrium
                     {
                         // Particles are emitted only on alternate ticks, halving the particle
                         // load.
-                        game.gameEngine.AddParticle(new AlphaAccelerationParticle(game, nx, ny, Particle.Type.SmallDot, Particle.Conduct.Neutral, color, xa, (game.random.Next(4) / 2.0), 0, 0.1, -8));
+                        game.gameEngine.AddParticle(new AlphaAccelerationParticle(game, nx, ny, Particle.Type.SmallDot, Particle.Conduct.Neutral, color, velX, (game.random.Next(4) / 2.0), 0, 0.1, -8));
                         jetpackTick = false;
                     }
                     else
@@ -580,12 +580,12 @@ namespace Aqualibrium
                         break;
                     
                     case GunType.UberSpray:
-                        Particle.Type particle;
+                        Particle.Type particleType;
                         switch (game.random.Next(0, 3))
                         {
-                            case 0: particle = Particle.Type.LargeDot; break;
-                            case 1: particle = Particle.Type.SmallDot; break;
-                            default: particle = Particle.Type.Star; break;
+                            case 0: particleType = Particle.Type.LargeDot; break;
+                            case 1: particleType = Particle.Type.SmallDot; break;
+                            default: particleType = Particle.Type.Star; break;
                         }
                         // Spray guns fire every tick or two, so the sound is throttled separately
                         // through soundCount.
@@ -594,7 +594,7 @@ namespace Aqualibrium
                             game.audioManager.PlaySound(AudioManager.Sound.PlayerGunUberSpray, fireX, fireY);
                             soundCount = 4;
                         }
-                        game.gameEngine.AddParticle(new Particle(game, fireX, fireY, particle, Particle.Conduct.Good, playerGunUberSprayColor, 8 * multiplier, game.random.Next(-4000, 4000)/-1000.0));
+                        game.gameEngine.AddParticle(new Particle(game, fireX, fireY, particleType, Particle.Conduct.Good, playerGunUberSprayColor, 8 * multiplier, game.random.Next(-4000, 4000)/-1000.0));
                         fireCount = 2;
                         break;
                 }
@@ -693,8 +693,8 @@ namespace Aqualibrium
             if (x % 24 == 0 && y % 24 == 0)
             {
                 // Get the tile player is currently in
-                int p = x / 24;
-                int q = y / 24;
+                int tileX = x / 24;
+                int tileY = y / 24;
                 // Edge detection: placement needs a release seen on an aligned tick, then a fresh
                 // press.
                 if (game.inputManager.IsButtonUp(Buttons.A) && game.inputManager.IsKeyUp(Keys.Enter) && game.inputManager.IsKeyUp(Keys.RightControl))
@@ -703,36 +703,36 @@ namespace Aqualibrium
                 {
                     // Use helper depending on previous and next direction
                     if (direction == Direction.Left)
-                        placeBlockPending = game.gameEngine.PlaceBlockPre(p - 1, q);
+                        placeBlockPending = game.gameEngine.PlaceBlockPre(tileX - 1, tileY);
                     else if (direction == Direction.Right)
-                        placeBlockPending = game.gameEngine.PlaceBlockPre(p + 1, q);
+                        placeBlockPending = game.gameEngine.PlaceBlockPre(tileX + 1, tileY);
                     else if (direction == Direction.Up)
-                        placeBlockPending = game.gameEngine.PlaceBlockPre(p, q - 1);
+                        placeBlockPending = game.gameEngine.PlaceBlockPre(tileX, tileY - 1);
                     else if (direction == Direction.Down)
-                        placeBlockPending = game.gameEngine.PlaceBlockPre(p, q + 1);
+                        placeBlockPending = game.gameEngine.PlaceBlockPre(tileX, tileY + 1);
                     else if (faceDirection == Direction.Left)
-                        placeBlockPending = game.gameEngine.PlaceBlockPre(p - 1, q);
+                        placeBlockPending = game.gameEngine.PlaceBlockPre(tileX - 1, tileY);
                     else if (faceDirection == Direction.Right)
-                        placeBlockPending = game.gameEngine.PlaceBlockPre(p + 1, q);
+                        placeBlockPending = game.gameEngine.PlaceBlockPre(tileX + 1, tileY);
                     if (placeBlockPending)
                     {
                         Vibrate(BlockTicks, BlockVibrate);
-                        placeBlockX = p;
-                        placeBlockY = q;
+                        placeBlockX = tileX;
+                        placeBlockY = tileY;
                     }
                 }
                 
                 // Find out which directions can be traveled in
-                allowedDirections[(int)Direction.Left] = game.gameEngine.IsTilePlayerNavigable(p - 1, q);
-                allowedDirections[(int)Direction.Right] = game.gameEngine.IsTilePlayerNavigable(p + 1, q);
-                allowedDirections[(int)Direction.Up] = game.gameEngine.IsTilePlayerNavigable(p, q - 1);
-                allowedDirections[(int)Direction.Down] = game.gameEngine.IsTilePlayerNavigable(p, q + 1);
+                allowedDirections[(int)Direction.Left] = game.gameEngine.IsTilePlayerNavigable(tileX - 1, tileY);
+                allowedDirections[(int)Direction.Right] = game.gameEngine.IsTilePlayerNavigable(tileX + 1, tileY);
+                allowedDirections[(int)Direction.Up] = game.gameEngine.IsTilePlayerNavigable(tileX, tileY - 1);
+                allowedDirections[(int)Direction.Down] = game.gameEngine.IsTilePlayerNavigable(tileX, tileY + 1);
                 
                 // Find out which ways an action can be performed
-                allowedActions[(int)Direction.Left] = game.gameEngine.IsTilePlayerActionable(p - 1, q);
-                allowedActions[(int)Direction.Right] = game.gameEngine.IsTilePlayerActionable(p + 1, q);
-                allowedActions[(int)Direction.Up] = game.gameEngine.IsTilePlayerActionable(p, q - 1);
-                allowedActions[(int)Direction.Down] = game.gameEngine.IsTilePlayerActionable(p, q + 1);
+                allowedActions[(int)Direction.Left] = game.gameEngine.IsTilePlayerActionable(tileX - 1, tileY);
+                allowedActions[(int)Direction.Right] = game.gameEngine.IsTilePlayerActionable(tileX + 1, tileY);
+                allowedActions[(int)Direction.Up] = game.gameEngine.IsTilePlayerActionable(tileX, tileY - 1);
+                allowedActions[(int)Direction.Down] = game.gameEngine.IsTilePlayerActionable(tileX, tileY + 1);
 
                 // The latched action clears after ActionCount aligned ticks, so holding a
                 // direction re-triggers an action only that often.
@@ -749,13 +749,13 @@ namespace Aqualibrium
                     // Check which direction was pressed
                     if (dx < 0 && allowedActions[(int)Direction.Left] && action != Direction.Left)
                     {
-                        game.gameEngine.ProcessPlayerAction(p - 1, q);
+                        game.gameEngine.ProcessPlayerAction(tileX - 1, tileY);
                         action = Direction.Left;
                         actionCount = ActionCount;
                     }
                     if (dx > 0 && allowedActions[(int)Direction.Right] && action != Direction.Right)
                     {
-                        game.gameEngine.ProcessPlayerAction(p + 1, q);
+                        game.gameEngine.ProcessPlayerAction(tileX + 1, tileY);
                         action = Direction.Right;
                         actionCount = ActionCount;
                     }
@@ -818,16 +818,16 @@ namespace Aqualibrium
                 switch (direction)
                 {
                     case Direction.Left:
-                        game.gameEngine.AlienActiveMap[p - 1, q] = 0;
+                        game.gameEngine.AlienActiveMap[tileX - 1, tileY] = 0;
                         break;
                     case Direction.Right:
-                        game.gameEngine.AlienActiveMap[p + 1, q] = 0;
+                        game.gameEngine.AlienActiveMap[tileX + 1, tileY] = 0;
                         break;
                     case Direction.Up:
-                        game.gameEngine.AlienActiveMap[p, q - 1] = 0;
+                        game.gameEngine.AlienActiveMap[tileX, tileY - 1] = 0;
                         break;
                     case Direction.Down:
-                        game.gameEngine.AlienActiveMap[p, q + 1] = 0;
+                        game.gameEngine.AlienActiveMap[tileX, tileY + 1] = 0;
                         break;
                 }
 

@@ -438,9 +438,9 @@ namespace Aqualibrium
 			int tx = 0;
 			if(action)
 			{
-				// Action frames start at index 44, because LevelIconHeight happens to equal 44. A
-				// gun adds 2 and facing left adds 1, which gives indices 44 to 47.
-				tx = LevelIconHeight;
+				// Action frames start at index 44. A gun adds 2 and facing left adds 1, which
+				// gives indices 44 to 47.
+				tx = 44;
 				if(gun) tx += 2;
 				if(direction == Direction.Left) tx++;
 			}
@@ -535,10 +535,9 @@ namespace Aqualibrium
 		
 		private Rectangle GetOneShotAlienRectangle(Direction direction, Direction faceDirection, bool firing)
 		{
-			// The base index is 72, because CollectorTileHeight happens to equal 72. Facing left
-			// adds 4 and firing adds 3, so each facing has four cells: right, up, down and firing.
-			// Moving left uses the same cell as moving right.
-			int tx = CollectorTileHeight;
+			// The base index is 72. Facing left adds 4 and firing adds 3, so each facing has four
+			// cells: right, up, down and firing. Moving left uses the same cell as moving right.
+			int tx = 72;
 			if(faceDirection == Direction.Left) tx += 4;
 			if(firing) tx += 3;
 			else switch(direction)
@@ -707,10 +706,9 @@ namespace Aqualibrium
 		
 		private Rectangle GetSpeedyAlienRectangle(Direction faceDirection, int count)
 		{
-			// The base index is 48, because PipeLength happens to equal 48. Facing left adds 12,
-			// one full column. count is not range-checked, so a value of 12 or more runs into the
-			// next column's cells.
-			int tx = PipeLength;
+			// The base index is 48. Facing left adds 12, one full column. count is not
+			// range-checked, so a value of 12 or more runs into the next column's cells.
+			int tx = 48;
 			if(faceDirection == Direction.Left) tx += 12;
 			tx += count;
 			return new Rectangle(tx / MapTilesPerColumn * MapTileWidth,
@@ -738,15 +736,15 @@ namespace Aqualibrium
 		    // Id 126 is drawn as tile 0 (Blank).
 		    if(id == 126)
 		    {
-		    	id = 0;
+		    	id = (int)MapItem.Blank;
 		    }
-		    else if(id == 127)
+		    else if(id == (int)MapItem.Block)
 		    {
 		    	// Block (127) comes from a fixed cell at X 0, Y 240 rather than the map grid. offX
 		    	// and offY crop the top-left part of the tile.
-		    	return new Rectangle(offX, 240 + offY, 24 - offX, 24 - offY);
+		    	return new Rectangle(offX, 240 + offY, MapTileWidth - offX, MapTileHeight - offY);
 		    }
-		    else if(id == 128)
+		    else if(id == (int)MapItem.Wall)
 		    {
 		    	// Wall (128) maps to an empty rectangle. Callers treat a zero width as "nothing to
 		    	// draw".
@@ -1042,8 +1040,8 @@ namespace Aqualibrium
 				case PipeItem.Join:
 					source.X = 0;
 					source.Y = 66;
-					source.Width = 48;
-					source.Height = 14;
+					source.Width = PipeLength;
+					source.Height = PipeWidth;
 					break;
 			}
 			return ctclsprgame;
