@@ -112,7 +112,7 @@ namespace Aqualibrium
                 int width = textWidth + prefixWidth + 28 * 2;
                 int height = 28 * 3;
                 // Centred on a 960-pixel-wide screen, with the bottom of the box at y = 512.
-                int x = (960 - width) / 2;
+                int x = (GameMain.BackBufferWidth - width) / 2;
                 int y = 512 - height;
                 game.boxRenderer.DrawBox(new Color(85,85,85), x, y, width, height, alpha/255.0f);
                 int textX, textY;

@@ -51,7 +51,7 @@ namespace Aqualibrium
                 game.audioManager.PlaySound(AudioManager.Sound.PinkTileExplode, x * 24, y * 24);
 
                 game.gameEngine.DestroyTile(x, y);
-                game.gameEngine.Score += 3;
+                game.gameEngine.Score += GameEngine.PinkTileScore;
 
                 explosion = new Explosion(game, Explosion.Type.Spray, 6, x * 24, y * 24, new Color[] { new Color(187, 119, 119) });
             }

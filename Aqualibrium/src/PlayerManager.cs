@@ -111,9 +111,9 @@ namespace Aqualibrium
                     for (int j = 0; j < set.Length; j++)
                     {
                         playerSet.difficulties[i].levels[j] = new PlayerLevel();
-                        playerSet.difficulties[i].levels[j].score = 0;
+                        playerSet.difficulties[i].levels[j].score = GameMain.DefaultScore;
                         // Default time of 1000.0, so any real completion time beats it.
-                        playerSet.difficulties[i].levels[j].time = 1000.0;
+                        playerSet.difficulties[i].levels[j].time = GameMain.DefaultTime;
                     }
                     for (int j = 0; j < count; j ++)
                         playerSet.difficulties[i].levels[j].state = PlayerLevelState.Unlocked;
@@ -189,17 +189,17 @@ namespace Aqualibrium
                 // level Complete.
                 if (set.name == "Orcna" && set.developer == "Velnolio")
                 {
-                    bool c = false;
+                    bool anyDifficultyComplete = false;
                     foreach (PlayerDifficulty difficulty in set.difficulties)
                     {
-                        bool d = true;
+                        bool allLevelsComplete = true;
                         foreach (PlayerLevel level in difficulty.levels)
                             if (level.state != PlayerLevelState.Complete)
-                                d = false;
-                        if (d == true)
-                            c = true;
+                                allLevelsComplete = false;
+                        if (allLevelsComplete == true)
+                            anyDifficultyComplete = true;
                     }
-                    if (c == true)
+                    if (anyDifficultyComplete == true)
                         game.menuScreen.SetCreditsState(MenuScreen.CreditsState.Complete);
                 }
             }

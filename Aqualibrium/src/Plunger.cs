@@ -45,7 +45,7 @@ namespace Aqualibrium
                 ++tilesToCheck;
 
                 --height;
-                game.gameEngine.Score += 2;
+                game.gameEngine.Score += GameEngine.PlungerScore;
                 // Only an exact zero sets Dead; a height of zero or less passed in never reaches
                 // zero here and keeps the plunger alive.
                 if (height == 0)

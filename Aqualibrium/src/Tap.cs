@@ -38,8 +38,8 @@ namespace Aqualibrium
                 {
                     // Offsets land on a grid within the tile: dx in 0, 8 or 16 and dy in even
                     // steps from 0 to 22.
-                    int dx = game.random.Next(dropletXLimit) * 8;
-                    int dy = game.random.Next(dropletYLimit) * 2;
+                    int dx = game.random.Next(dropletXLimit) * Droplet.DropletWidth;
+                    int dy = game.random.Next(dropletYLimit) * Droplet.DropletHeight;
 
                     int px = x * 24 + dx;
                     int py = y * 24 + dy;
@@ -48,8 +48,7 @@ namespace Aqualibrium
                     // somewhere else.
                     if (game.gameEngine.CheckDropletWordClear(px, py) == true)
                     {
-                        Droplet m = new Droplet(game, type, px, py);
-                        game.gameEngine.Droplets.Add(m);
+                        game.gameEngine.Droplets.Add(new Droplet(game, type, px, py));
                     }
                 }
             }
