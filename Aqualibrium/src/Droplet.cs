@@ -30,7 +30,7 @@ namespace Aqualibrium
 		
 		public Rectangle Rect { get { return rect; } }
 		
-		int lastParticleCount = 0;
+		int particleCountdown = 0;
 		
 		public Droplet(GameMain game, DropletType type, int x, int y)
 		{
@@ -128,7 +128,7 @@ namespace Aqualibrium
 					
 					if(type == DropletType.Acid)
 					{
-						if(lastParticleCount == 0)
+						if(particleCountdown == 0)
 						{
 							game.gameEngine.AddParticle(new AlphaAccelerationParticle(game,
 								x + (DropletWidth / 2), y - 8, 
@@ -139,11 +139,11 @@ namespace Aqualibrium
 							
 							// Next bubble after 60 or 120 updates, since Next(1, 3) returns 1 or
 							// 2.
-							lastParticleCount = ((game.random.Next(1, 3)) * (60));
+							particleCountdown = ((game.random.Next(1, 3)) * (60));
 						}
 						else
 						{
-							lastParticleCount--;
+							particleCountdown--;
 						}
 					}
 				}
@@ -152,7 +152,7 @@ namespace Aqualibrium
 				{
 					// One chance in 8 per update to test the four neighbours; the first match
 					// turns the droplet Green and ends the search.
-					if(game.random.Next(Droplet.DropletWidth) == 4)
+					if(game.random.Next(8) == 4)
 					{
 						DropletType otherType;
 						

@@ -250,9 +250,9 @@ namespace Aqualibrium
             trainingLevelSet = new LevelSet(this, "Velnolio", "Training");
             game.menuScreen.PercentLoaded = 5;
 
-            LevelSet level = new LevelSet(this, "Velnolio", "Orcna");
+            LevelSet levelSet = new LevelSet(this, "Velnolio", "Orcna");
             game.menuScreen.PercentLoaded = 20;
-            levelSets.Add(level);
+            levelSets.Add(levelSet);
 
             foreach (LevelSet ls in LevelSets)
             {

@@ -23,7 +23,7 @@ namespace Aqualibrium
         /// Names used only in log output, indexed by the state constants above, so this array must
         /// stay in step with them.
         /// </summary>
-        private string[] states = {
+        private string[] stateNames = {
             "None",
             "GameIntro",
             "MainMenu",
@@ -52,8 +52,8 @@ namespace Aqualibrium
 
             nextState = newState;
 
-            System.Console.WriteLine("GameState: Next state is " + states[newState]);
-            System.Console.WriteLine("GameState: Requesting shutdown of " + states[state]);
+            System.Console.WriteLine("GameState: Next state is " + stateNames[newState]);
+            System.Console.WriteLine("GameState: Requesting shutdown of " + stateNames[state]);
 
             switch (state)
             {
@@ -70,8 +70,8 @@ namespace Aqualibrium
 
         public void ShutdownComplete()
         {
-            System.Console.WriteLine("GameState: Shutdown of " + states[state] + " complete");
-            System.Console.WriteLine("GameState: Starting up state " + states[nextState]);
+            System.Console.WriteLine("GameState: Shutdown of " + stateNames[state] + " complete");
+            System.Console.WriteLine("GameState: Starting up state " + stateNames[nextState]);
 
             // Set to None while the next screen starts, so Update and Draw do nothing if they run
             // before startup finishes.
@@ -90,7 +90,7 @@ namespace Aqualibrium
             // The Exit state gets assigned here after game.Exit() as well.
             state = nextState;
 
-            System.Console.WriteLine("GameState: Startup of " + states[state] + " complete");
+            System.Console.WriteLine("GameState: Startup of " + stateNames[state] + " complete");
 
             // A full collection after each switch frees the previous screen's garbage now, instead
             // of during play.

@@ -45,7 +45,7 @@ namespace Aqualibrium
 		/// </summary>
 		public Color GetWallColour(int index)
 		{
-			return new Color( (int) data.wallColours[index].r, (int)  data.wallColours[index].g, (int)  data.wallColours[index].b);
+			return new Color( data.wallColours[index].r, data.wallColours[index].g, data.wallColours[index].b);
 		}
 		
 		public DropletType LiquidType

@@ -16,10 +16,6 @@ namespace Aqualibrium
     {
         GameMain game;
 
-        /// <summary>
-        /// PacketsPerFrame, MaxNumPlayers and the network state fields are set here but not read in
-        /// the code shown.
-        /// </summary>
         const int PacketsPerFrame = 4;
 
         IAsyncResult result;

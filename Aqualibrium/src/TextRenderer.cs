@@ -92,7 +92,7 @@ namespace Aqualibrium
             Vector2 p = new Vector2(x, y);
 
             Color c = color * alpha;
-            Color grey = Color.White * alpha;
+            Color white = Color.White * alpha;
             for (int i = text.Length - 1; i >= 0; --i)
             {
                 p.X -= srcs[i].Width;
@@ -106,7 +106,7 @@ namespace Aqualibrium
                         // the shadow pass.
                         if (text[i] == '[' || text[i] == ']' || text[i] == '{')
                         {
-                            col = grey;
+                            col = white;
                         }
                     }
                     if (text[i] == 'q')
