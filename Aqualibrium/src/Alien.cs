@@ -211,7 +211,7 @@ namespace Aqualibrium
             if (drawn)
             {
                 Rectangle sourceRect;
-                ColorWrapper wrap = game.tileManager.GetMapColorWrapper(0, out sourceRect);
+                ColorWrapper wrap = game.tileManager.GetMapColorWrapper((int)TileManager.MapItem.Blank, out sourceRect);
                 game.gameEngine.MainArea.Copy(wrap, rect, sourceRect);
                 for (int q = rect.Y / 24; q <= (rect.Y + 24 - 1) / 24; q++)
                 {
